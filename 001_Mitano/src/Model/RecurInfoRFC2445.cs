@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Mitano.Common;
+
+namespace Mitano.Model
+{
+    public class RecurInfoRFC2445 : RecurInfo
+    {
+        [TypeConverter(typeof(ExpandableObjectConverter))]
+        public TimeZoneRFC2445 tz { get; set; }
+
+        public RecurInfoRFC2445(string Value)
+        {
+            tz = new TimeZoneRFC2445();
+            // The VTIMEZONE block is cut out before tokenising so its own TZID, BYDAY and BYMONTH
+            // lines are not read as recurrence fields.
+            int d1 = Value.IndexOf("BEGIN:VTIMEZONE", StringComparison.InvariantCultureIgnoreCase);
+            int d2 = Value.LastIndexOf("END:VTIMEZONE", StringComparison.InvariantCultureIgnoreCase);
+            string vtzone;
+            if (d1 >= 0 && d2 >= 0 && d2 > d1)
+            {
+                // 13 is the length of "END:VTIMEZONE", so the cut includes the closing tag.
+                vtzone = Value.Substring(d1, d2 - d1 + 13);
+                tz = TimeZoneRFC2445.Parse(vtzone);
+                Value = Value.Remove(d1, d2 - d1 + 13);
+            }
+
+            // Splitting on ':', ';', '=' and line breaks turns "RRULE:FREQ=WEEKLY;COUNT=5" into
+            // RRULE, FREQ, WEEKLY, COUNT, 5. Each case reads its value from the next token, and
+            // the upper-casing makes matching case-insensitive.
+            string[] x = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            int i = 0;
+            bool hasTZData = false;
+            string tzName = "";
+            while (i < x.Length)
+            {
+
+                string est = x[i];
+                switch (est)
+                {
+                    case "DTSTART":
+                        i++;
+                        // "DTSTART;TZID=N:yyyyMMddTHHmmss" becomes DTSTART, TZID, N, time, so
+                        // skipping two tokens lands on the time.
+                        hasTZData = x[i].Substring(0, 4) == "TZID";
+                        tzName = hasTZData ? x[i + 1] : "";
+                        if (hasTZData) i += 2;
+                        StartTime = getTime(x[i], tzName);
+                        break;
+
+                    case "DTEND":
+                        i++;
+                        hasTZData = x[i].Substring(0, 4) == "TZID";
+                        tzName = hasTZData ? x[i + 1] : "";
+                        if (hasTZData) i += 2;
+                        FinishTime = getTime(x[i], tzName);
+                        break;
+
+                    case "INTERVAL":
+                        i++;
+                        Interval = int.Parse(x[i]);
+                        break;
+
+                    case "COUNT":
+                        i++;
+                        NumberOfOccurrences = int.Parse(x[i]);
+                        break;
+
+                    case "FREQ":
+                        i++;
+                        if (x[i] == "DAILY")
+                            Frequency = RecurFrequency.Daily;
+                        else if (x[i] == "WEEKLY")
+                            Frequency = RecurFrequency.Weekly;
+                        else if (x[i] == "MONTHLY")
+                            Frequency = RecurFrequency.Monthly;
+                        else if (x[i] == "YEARLY")
+                            Frequency = RecurFrequency.Yearly;
+                        break;
+
+                    case "BYDAY":
+                        i++;
+                        // Resetting to 0 lets a later BYDAY replace an earlier one. Days are found
+                        // by substring, so "MO,FR" sets Monday and Friday.
+                        DaysOfWeek = 0;
+                        if (x[i].IndexOf("SU") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Sunday;
+
+                        if (x[i].IndexOf("MO") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Monday;
+
+                        if (x[i].IndexOf("TU") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Tuesday;
+
+                        if (x[i].IndexOf("WE") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Wednesday;
+
+                        if (x[i].IndexOf("TH") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Thursday;
+
+                        if (x[i].IndexOf("FR") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Friday;
+
+                        if (x[i].IndexOf("SA") >= 0)
+                            DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Saturday;
+
+                        // Only a single day with a prefix sets WeekOfMonth. "-1MO" (length 4)
+                        // gives -1 and "2MO" (length 3) gives 2, while other lengths leave it
+                        // unchanged.
+                        if (x[i].Length == 4)
+                            WeekOfMonth = -1;
+                        else if (x[i].Length == 3)
+                            WeekOfMonth = int.Parse(x[i].Substring(0, 1));
+
+                        break;
+
+                    case "BYMONTH":
+                        i++;
+                        MonthOfYear = int.Parse(x[i]);
+                        break;
+
+                    case "BYMONTHDAY":
+                        i++;
+                        DayOfMonth = int.Parse(x[i]);
+                        break;
+
+                    case "UNTIL":
+                        i++;
+                        hasTZData = x[i].Substring(0, 4) == "TZID";
+                        if (hasTZData) i += 2;
+
+                        tzName = hasTZData ? x[i + 1] : "";
+                        if (hasTZData) i += 2;
+                        break;
+
+                }
+                i++;
+            }
+        }
+
+        /// <summary>
+        /// The expected layout is yyyyMMddTHHmmss with an optional Z. Offsets 9, 11 and 13 step
+        /// over the 'T' at index 8.
+        /// </summary>
+        private DateTime getTime(string value, string tzName)
+        {
+            DateTime result = DateTime.MinValue;
+
+            int y = int.Parse(value.Substring(0, 4));
+            int M = int.Parse(value.Substring(4, 2));
+            int d = int.Parse(value.Substring(6, 2));
+            int h = int.Parse(value.Substring(9, 2));
+            int m = int.Parse(value.Substring(11, 2));
+            int s = int.Parse(value.Substring(13, 2));
+
+            if (value.IndexOf("Z") > 0)
+                result = new DateTime(y, M, d, h, m, s, DateTimeKind.Utc);
+            else
+                result = tz.Adjust(new DateTime(y, M, d, h, m, s, DateTimeKind.Unspecified), tzName);
+
+            // ToLocalTime treats an Unspecified value as UTC.
+            return result.ToLocalTime();
+        }
+    }
+}

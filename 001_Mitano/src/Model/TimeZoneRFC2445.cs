@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Mitano.Common;
+
+namespace Mitano.Model
+{
+    public class TimeZoneRFC2445
+    {
+        /// <summary>
+        /// This cache is shared by all instances and keyed by the upper-cased TZID. Parsing the
+        /// same TZID again overwrites that same object.
+        /// </summary>
+        internal static Dictionary<string, TimeZoneRFC2445> timezones;
+
+        public string Name { get; set; }
+
+        [TypeConverter(typeof(ExpandableObjectConverter))]
+        public TimeZonePeriod standard { get; set; }
+
+        [TypeConverter(typeof(ExpandableObjectConverter))]
+        public TimeZonePeriod daylight { get; set; }
+
+
+        public static TimeZoneRFC2445 Parse(string Value)
+        {
+            if (timezones == null)
+                timezones = new Dictionary<string, TimeZoneRFC2445>();
+
+            string[] x = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            int i = 0;
+            // TZID must come before any STANDARD, DAYLIGHT or offset line; until then tz and tzp
+            // are null.
+            TimeZoneRFC2445 tz = null;
+            TimeZonePeriod tzp = null;
+            while (i < x.Length)
+            {
+
+                string est = x[i];
+                switch (est)
+                {
+                    case "TZID":
+                        i++;
+                        string tzid = x[i];
+                        if (!timezones.ContainsKey(tzid))
+                            timezones.Add(tzid, new TimeZoneRFC2445());
+
+                        tz = timezones[tzid];
+                        tz.Name = tzid;
+                        break;
+                    case "STANDARD":
+                        tzp = tz.standard;
+                        break;
+                    case "DAYLIGHT":
+                        tzp = tz.daylight;
+                        break;
+                    case "TZOFFSETFROM":
+                        i++;
+                        // The sign applies to both parts, so "-0330" gives -3 hours and -30
+                        // minutes.
+                        int f = x[i][0] == '-' ? -1 : 1;
+                        tzp.fromHH = f * int.Parse(x[i].Substring(1, 2));
+                        tzp.fromMM = f * int.Parse(x[i].Substring(3, 2));
+                        break;
+                    case "TZOFFSETTO":
+                        i++;
+                        int t = x[i][0] == '-' ? -1 : 1;
+                        tzp.toHH = t * int.Parse(x[i].Substring(1, 2));
+                        tzp.toMM = t * int.Parse(x[i].Substring(3, 2));
+                        break;
+                    case "BYMONTH":
+                        i++;
+                        tzp.month = int.Parse(x[i]);
+                        break;
+                    case "BYDAY":
+                        i++;
+                        // The last two characters are the day and the rest is the week. "-1SU"
+                        // gives week -1 and day 0, and "2MO" gives week 2 and day 1.
+                        int dayStart = x[i].Length - 2;
+                        tzp.week = int.Parse(x[i].Substring(0, dayStart));
+                        // An unknown day code gives IndexOf -1, and -1/2 truncates to 0, which is
+                        // Sunday.
+                        tzp.day = ("SUMOTUWETHFRSA".IndexOf(x[i].Substring(dayStart, 2)) / 2);
+                        break;
+                }
+                i++;
+            }
+            return tz;
+        }
+
+        public TimeZoneRFC2445()
+        {
+            if (timezones == null)
+                timezones = new Dictionary<string, TimeZoneRFC2445>();
+
+            standard = new TimeZonePeriod();
+            daylight = new TimeZonePeriod();
+        }
+
+        public DateTime Adjust(DateTime DateTime, string TimeZoneName)
+        {
+            return DateTime;
+        }
+    }
+}
