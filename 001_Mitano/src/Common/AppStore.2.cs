@@ -66,6 +66,14 @@ namespace Mitano.Common
 		private static Exception buildEx;
 
 		/// <summary>
+		/// The failure that set BuildError, for the report.
+		/// </summary>
+		public static Exception BuildException
+		{
+			get { return buildEx; }
+		}
+
+		/// <summary>
 		/// The StoreLocation is set to MyDocuments by default.
 		/// </summary>
 		[DefaultValue(StoreLocations.MyDocuments)]
@@ -112,8 +120,19 @@ namespace Mitano.Common
 			string filename = getFilename();
 			CreateFolder(Path.GetDirectoryName(filename));
 
-			// Build the AppStore with the correct data structure
-			built = (AppStorePersist)AppStore.Build(filename, typeof(AppStorePersist));
+			// Build the AppStore with the correct data structure; a first start has no file yet,
+			// and a file that fails to load is reported through BuildError.
+			bool isNew = !File.Exists(filename);
+			try
+			{
+				built = isNew ? new AppStorePersist() : (AppStorePersist)AppStore.Build(filename, typeof(AppStorePersist));
+			}
+			catch (Exception ex)
+			{
+				log.Write(LogLevel.Severe, filename, ex);
+				buildEx = ex;
+				built = new AppStorePersist();
+			}
 
 			// Create default objects and inform higher level layers of the loaded classes.
 			if (built.App == null) { built.App = new App(); }
@@ -121,6 +140,9 @@ namespace Mitano.Common
 			// Loaded is only reached with a non-null App, since one is created just above when the
 			// file had none.
 			if (built.App != null) { built.App.Loaded(); }
+
+			built.App.BuildCompleted(isNew);
+			if (appStoreEndBuild != null) { appStoreEndBuild(new BuildEventArgs(built)); }
 
 			return built;
 		}

@@ -14,7 +14,11 @@ namespace Mitano.Common
 		Warning,
 		Notice,
 		Information,
-		Trace
+		Trace,
+		None = Off,
+		Info = Information,
+		Debug = Information,
+		Verbose = Trace
 	}
 
 	public enum FileLoggerRollover

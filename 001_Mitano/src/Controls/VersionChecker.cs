@@ -9,9 +9,6 @@ using Mitano.Common;
 
 namespace Mitano.Controls
 {
-    public delegate void VersionCheckerEvent(NewVersionEventArgs e);
-
-
     public class NewVersionEventArgs : EventArgs
     {
         public XmlElement AppXml { get; set; }

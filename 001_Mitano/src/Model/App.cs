@@ -62,6 +62,8 @@ namespace Mitano.Model
         /// </summary>
         public override void BuildCompleted(bool IsNew)
         {
+            // XmlSerializer replaced the constructor's Options with the loaded ones.
+            encryptionProvider = Options;
             foreach (Sync sync in Syncs)
             {
                 setSyncDetails(sync);

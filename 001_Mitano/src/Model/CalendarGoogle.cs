@@ -149,8 +149,9 @@ namespace Mitano.Model
 
         public override AppBase CopyTo(AppBase Destination)
         {
-            var result = (CalendarGoogle)base.CopyTo(Destination);
-            result.UpdateInBatch = this.UpdateInBatch;
+            var result = base.CopyTo(Destination);
+            if (result is CalendarGoogle)
+                ((CalendarGoogle)result).UpdateInBatch = this.UpdateInBatch;
             return result;
         }
 

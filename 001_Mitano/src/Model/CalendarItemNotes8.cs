@@ -264,6 +264,10 @@ namespace Mitano.Model {
             return results;
         }
 
+        private DateTime getDate(object value) {
+            return (DateTime) ((NotesDateTime) value).LSLocalTime;
+        }
+
         private bool inRange(NotesDateTime when, DateTime periodFrom, DateTime periodTo) {
             DateTime date = (DateTime) when.LSLocalTime;
             return date.Date >= periodFrom && date.Date <= periodTo;

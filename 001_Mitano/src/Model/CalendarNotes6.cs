@@ -75,14 +75,18 @@ namespace Mitano.Model
 
         public override AppBase CopyTo(AppBase Destination)
         {
-            // The base copies the shared settings and returns Destination, which must be a
-            // CalendarNotes6 or the cast throws.
-            CalendarNotes6 n = (CalendarNotes6)base.CopyTo(Destination);
-            n.AlwaysReconnect = AlwaysReconnect;
-            n.ProcessInbox = ProcessInbox;
-            n.CalendarRepeats = this.CalendarRepeats;
+            // The base copies the shared settings and returns Destination; the Notes settings
+            // are copied only to another CalendarNotes6.
+            AppBase result = base.CopyTo(Destination);
+            CalendarNotes6 n = result as CalendarNotes6;
+            if (n != null)
+            {
+                n.AlwaysReconnect = AlwaysReconnect;
+                n.ProcessInbox = ProcessInbox;
+                n.CalendarRepeats = this.CalendarRepeats;
+            }
 
-            return n;
+            return result;
         }
 
         public override bool Connect()

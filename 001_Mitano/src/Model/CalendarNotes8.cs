@@ -56,11 +56,15 @@ namespace Mitano.Model
 		public override string ToString() { return "Lotus Notes"; }
 		public override AppBase CopyTo(AppBase Destination)
 		{
-			CalendarNotes8 c = (CalendarNotes8)base.CopyTo(Destination);
-			c.AlwaysReconnect = AlwaysReconnect;
-			c.ProcessInbox = ProcessInbox;
-			c.CalendarRepeats = this.CalendarRepeats;
-			return c;
+			AppBase result = base.CopyTo(Destination);
+			CalendarNotes8 c = result as CalendarNotes8;
+			if (c != null)
+			{
+				c.AlwaysReconnect = AlwaysReconnect;
+				c.ProcessInbox = ProcessInbox;
+				c.CalendarRepeats = this.CalendarRepeats;
+			}
+			return result;
 		}
 		#endregion
 		

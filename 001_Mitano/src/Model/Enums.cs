@@ -76,7 +76,8 @@ namespace Mitano.Model
 		Invited,
 		Accepted,
 		Tentative,
-		Declined
+		Declined,
+		Unknown = None
 	}
 
 	/// <summary>

@@ -36,9 +36,13 @@ namespace Mitano.Model
         /// ahead; events sharing that time are batched together. With an empty list no timer is
         /// set.
         /// </summary>
-        void getNextEvents()
+        internal void getNextEvents()
         {
             List<Event> result = new List<Event>();
+
+            //cancel current
+            if (timer != null)
+                timer.Change(-1, -1);
 
             nextAlert = DateTime.MaxValue;
 
@@ -57,6 +61,9 @@ namespace Mitano.Model
                     nextAlert = e.StartTime.AddMinutes(-e.AlertMinutes);
                 }
             }
+            //nothing upcoming
+            if (result.Count == 0)
+                return;
             var ts = nextAlert.Subtract(DateTime.Now);
             // One extra second lets the callback run just after the reminder time, so the next
             // scan skips the events just raised. Period 0 means the timer fires once.
