@@ -123,6 +123,7 @@ namespace Mitano.Common
 			// Build the AppStore with the correct data structure; a first start has no file yet,
 			// and a file that fails to load is reported through BuildError.
 			bool isNew = !File.Exists(filename);
+			buildEx = null;
 			try
 			{
 				built = isNew ? new AppStorePersist() : (AppStorePersist)AppStore.Build(filename, typeof(AppStorePersist));

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Mitano.Common;
+using Mitano.Model;
+using Xunit;
+
+namespace Mitano.Tests
+{
+    public class AppTests : TestData
+    {
+        static readonly string settings = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "RalraNia.xml");
+
+        public AppTests()
+        {
+            File.Delete(settings);
+        }
+
+        /// <summary>Reads the settings (RalraNia.xml) from the application folder, as AppStore can be set to.</summary>
+        internal static App BuildApp()
+        {
+            AppStore.Initialise();
+            AppStore.StoreLocation = StoreLocations.ApplicationFolder;
+            return (AppStore.Build() as AppStorePersist).App;
+        }
+
+        [Fact]
+        public void FirstStartGivesEmptySettingsAndASavedSyncIsReadBack()
+        {
+            App app = BuildApp();
+            Assert.False(AppStore.BuildError);
+            Assert.Empty(app.Syncs);
+
+            Sync sync = NewSync(new CalendarNotes8 { Server = "Mail01", Account = "mail\\alice.nsf" }, Google("alice@mail.example", "a1"), SyncDirection.Both);
+            sync.Name = "Work";
+            app.Syncs.Add(sync);
+            AppStore.SaveAll();
+            Assert.True(File.Exists(settings));
+
+            App loaded = BuildApp();
+            Assert.Single(loaded.Syncs);
+            Assert.Equal("Work", loaded.Syncs[0].Name);
+            Assert.Equal(SyncDirection.Both, loaded.Syncs[0].Direction);
+            Assert.Equal(CalendarType.LotusNotes8, loaded.Syncs[0].Cal1Type);
+            Assert.Equal("mail\\alice.nsf", loaded.Syncs[0].Cal1.Account);
+            Assert.Equal(CalendarType.Google, loaded.Syncs[0].Cal2Type);
+            Assert.Equal("a1", loaded.Syncs[0].Cal2.Password);
+        }
+
+        [Fact]
+        public void UnreadableSettingsSetBuildError()
+        {
+            File.WriteAllText(settings, "<AppStore><App>");
+            BuildApp();
+            Assert.True(AppStore.BuildError);
+            File.Delete(settings);
+            BuildApp();
+            Assert.False(AppStore.BuildError);
+        }
+
+        [Fact]
+        public void SyncAlertOfALoadedSyncReachesTheApp()
+        {
+            App app = BuildApp();
+            app.Syncs.Add(new Sync());
+            AppStore.SaveAll();
+            app = BuildApp();
+            object sender = null;
+            app.SyncAlert += (s, e) => sender = s;
+            app.Syncs[0].OnTimerCallBack(new System.Collections.Generic.List<CalendarItem>());
+            Assert.Same(app.Syncs[0], sender);
+        }
+
+        [Fact]
+        public void LoggersXmlCallLoggerTracesAWrappedCalendar()
+        {
+            string config = Path.Combine(Folder, "Loggers.xml");
+            string calls = Path.Combine(Folder, "calls.log");
+            File.WriteAllText(config, "<Loggers xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'><List>" +
+                "<Logger xsi:type='CallLogger' Level='Trace' LogFile='" + calls + "' /></List></Loggers>");
+            LogManager.Load(config);
+            Loggers loggers = LogManager.GetLoggers();
+            try
+            {
+                CalendarBase cal = (CalendarBase)loggers.Wrap(new CalendarGoogle());
+                Assert.False(cal.TestConnectivity(cal.Server, "nobody@mail.example", "x"));
+            }
+            finally
+            {
+                loggers.Dispose();
+                LogManager.Load(Path.Combine(Folder, "none.xml"));
+            }
+            string log = File.ReadAllText(calls);
+            Assert.Contains("(Call  ) Mitano.Model.CalendarGoogle.TestConnectivity(Server=\"http://www.google.com/calendar/feeds/default/private/full\", Account=\"nobody@mail.example\"", log);
+            Assert.Contains("(Return) Mitano.Model.CalendarGoogle.TestConnectivity -> False", log);
+        }
+    }
+}
