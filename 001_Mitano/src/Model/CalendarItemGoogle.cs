@@ -104,7 +104,7 @@ namespace Mitano.Model {
                     }
                 }
                 log.Write();
-                if (this.IsRepeating) {
+                if (this.IsRepeating && this.RecurInfo != null) {
                     Recurrence rr = new Recurrence();
                     rr.Value = this.RecurInfo.Value;
                     this.Entry.Recurrence = rr;
@@ -146,7 +146,7 @@ namespace Mitano.Model {
 
         /// <summary>
         /// Compares by index; it relies on both lists being in the same order, otherwise an
-        /// unchanged set still reports a change.
+        /// unchanged set still reports a change. A time whose number of alerts changed counts too.
         /// </summary>
         private bool anyTimeChanged(ExtensionCollection<When> when, List<EventTime> eventTimes) {
             if (when.Count != eventTimes.Count)
@@ -154,7 +154,7 @@ namespace Mitano.Model {
             int count = eventTimes.Count;
             for (int sP = 0; sP < count; sP++) {
                 DateTime startTime = when[sP].StartTime;
-                if (startTime.Equals(eventTimes[sP].StartTime) && when[sP].EndTime.Equals(eventTimes[sP].EndTime))
+                if (startTime.Equals(eventTimes[sP].StartTime) && when[sP].EndTime.Equals(eventTimes[sP].EndTime) && when[sP].Reminders.Count == eventTimes[sP].Alerts.Count)
                     continue;
                 return true;
             }
