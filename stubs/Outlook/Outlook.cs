@@ -99,6 +99,28 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
+    public class Recipients : IEnumerable
+    {
+        internal List<Recipient> List = new List<Recipient>();
+
+        public int Count { get { return List.Count; } }
+
+        public Recipient Add(string Name)
+        {
+            Recipient recipient = new Recipient { Address = Name };
+            List.Add(recipient);
+            return recipient;
+        }
+
+        /// <summary>Removes the recipient at the (1-based) index.</summary>
+        public void Remove(int Index)
+        {
+            List.RemoveAt(Index - 1);
+        }
+
+        public IEnumerator GetEnumerator() { return List.GetEnumerator(); }
+    }
+
     public class Recipient
     {
         public string Address { get; set; }
@@ -114,13 +136,13 @@ namespace Microsoft.Office.Interop.Outlook
         public DateTime Start { get; set; }
         public DateTime End { get; set; }
         public OlMeetingStatus MeetingStatus { get; set; }
-        public List<Recipient> Recipients { get; private set; }
+        public Recipients Recipients { get; private set; }
         public UserProperties UserProperties { get; private set; }
         public ItemProperties ItemProperties { get; private set; }
 
         internal AppointmentItem(XmlElement e)
         {
-            Recipients = new List<Recipient>();
+            Recipients = new Recipients();
             UserProperties = new UserProperties();
             ItemProperties = new ItemProperties(this);
             Subject = Body = Location = "";
@@ -140,7 +162,7 @@ namespace Microsoft.Office.Interop.Outlook
                 else if (c.Name == "property")
                     UserProperties.Add(c.GetAttribute("name"), OlUserPropertyType.olText, false, null).Value = c.GetAttribute("value");
                 else if (c.Name == "recipient")
-                    Recipients.Add(new Recipient { Address = c.GetAttribute("address"), MeetingResponseStatus = c.HasAttribute("status") ? (OlResponseStatus)Enum.Parse(typeof(OlResponseStatus), c.GetAttribute("status")) : OlResponseStatus.olResponseNone });
+                    Recipients.Add(c.GetAttribute("address")).MeetingResponseStatus = c.HasAttribute("status") ? (OlResponseStatus)Enum.Parse(typeof(OlResponseStatus), c.GetAttribute("status")) : OlResponseStatus.olResponseNone;
             }
         }
 
@@ -185,7 +207,7 @@ namespace Microsoft.Office.Interop.Outlook
                         c.SetAttribute("value", Convert.ToString(p.Value));
                         e.AppendChild(c);
                     }
-                    foreach (Recipient r in Recipients)
+                    foreach (Recipient r in Recipients.List)
                     {
                         XmlElement c = doc.CreateElement("recipient");
                         c.SetAttribute("address", r.Address);

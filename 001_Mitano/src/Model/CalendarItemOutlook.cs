@@ -29,9 +29,57 @@ namespace Mitano.Model
             isLoading = false;
         }
 
+        /// <summary>
+        /// Writes the item into its appointment: the sync id and owner flag as the user properties
+        /// getProperties reads back, then subject, body, location, the first event time and the
+        /// invitees as recipients.
+        /// </summary>
         public override void Save()
         {
+            if (!IsDirty)
+                return;
             base.Save();
+            if (Id != Guid.Empty)
+                setProperty(SyncIdName, Id.ToString());
+            setProperty(SyncIsOwnerName, IsOwner.ToString());
+            Entry.Subject = Title;
+            Entry.Body = Content;
+            Entry.Location = Location;
+            if (EventTimes.Count > 0)
+            {
+                Entry.Start = EventTimes[0].StartTime;
+                Entry.End = EventTimes[0].EndTime;
+            }
+            while (Entry.Recipients.Count > 0)
+                Entry.Recipients.Remove(1);
+            foreach (Invitee invitee in Invitees)
+                Entry.Recipients.Add(invitee.Email).MeetingResponseStatus = toResponseStatus(invitee);
+        }
+
+        Outlook.OlResponseStatus toResponseStatus(Invitee invitee)
+        {
+            if (invitee.IsOrganiser)
+                return Outlook.OlResponseStatus.olResponseOrganized;
+            switch (invitee.Status)
+            {
+                case InviteeStatus.Accepted:
+                    return Outlook.OlResponseStatus.olResponseAccepted;
+                case InviteeStatus.Declined:
+                    return Outlook.OlResponseStatus.olResponseDeclined;
+                case InviteeStatus.Tentative:
+                    return Outlook.OlResponseStatus.olResponseTentative;
+                case InviteeStatus.Invited:
+                    return Outlook.OlResponseStatus.olResponseNotResponded;
+            }
+            return Outlook.OlResponseStatus.olResponseNone;
+        }
+
+        void setProperty(string Name, string Value)
+        {
+            Outlook.UserProperty prop = Entry.UserProperties.Find(Name, true);
+            if (prop == null)
+                prop = Entry.UserProperties.Add(Name, Outlook.OlUserPropertyType.olText, false, null);
+            prop.Value = Value;
         }
 
         /// <summary>
