@@ -88,6 +88,7 @@ namespace Mitano.Model {
             newStream.Close();
 
             HttpWebResponse webResponse = (HttpWebResponse)http.GetResponse();
+            webResponse.Close();
         }
 
         private NetworkCredential getCredentials(string account, string password) {
