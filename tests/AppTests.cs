@@ -9,7 +9,7 @@ namespace Mitano.Tests
 {
     public class AppTests : TestData
     {
-        static readonly string settings = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "RalraNia.xml");
+        internal static readonly string settings = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "RalraNia.xml");
 
         public AppTests()
         {

@@ -27,12 +27,50 @@ namespace Mitano.Tests
         public void GoogleToGoogleSyncAddsThenFindsNoChanges()
         {
             seed();
-            Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
+            CalendarGoogle bob = Google("bob@mail.example", "b1");
+            bob.UpdateInBatch = false;
+            Sync sync = NewSync(Google("alice@mail.example", "a1"), bob, SyncDirection.LeftToRight);
 
             Assert.Equal("(Succeeded) 2 items added, 2 items updated", Run(sync));
             string stored = Stored("google.xml");
             Assert.Contains("Planning", stored.Substring(stored.IndexOf("bob@")));
             Assert.Equal("(Succeeded) No changes required", Run(sync));
+        }
+
+        [Fact]
+        public void ABatchEntryTheServiceRefusesCountsAsAnError()
+        {
+            seed();
+            CalendarGoogle alice = Google("alice@mail.example", "a1");
+            alice.GetEntries(new ItemOptions(true), 1, 2);
+            alice.Entries[0].Title = "Renamed";
+            seed();
+            Seed("google.xml", Stored("google.xml").Replace("id='e1'", "id='gone'").Replace("id='e2'", "id='gone2'"));
+            UpdateStats stats = new UpdateStats();
+
+            alice.Save(stats);
+            Assert.Equal(1, stats.Errors);
+            Assert.StartsWith("Reason: Execution of request failed: (404) Not Found, Item: ", stats.Messages[0]);
+        }
+
+        [Fact]
+        public void AWrongPasswordFailsTheTest()
+        {
+            seed();
+            CalendarGoogle google = new CalendarGoogle();
+            Assert.True(google.TestConnectivity(google.Server, "alice@mail.example", "a1"));
+            Assert.False(google.TestConnectivity(google.Server, "alice@mail.example", "wrong"));
+            Assert.Equal("Invalid credentials", google.TestException.Message);
+        }
+
+        [Fact]
+        public void TestExecuteInsertsItsEvent()
+        {
+            Seed("google.xml", "<google><account email='test.account@mail.example' password='&lt;password&gt;'/></google>");
+            new Test().Execute();
+            string stored = Stored("google.xml");
+            Assert.Contains("title=\"Testing ", stored);
+            Assert.Contains("invitee@mail.example", stored);
         }
     }
 }

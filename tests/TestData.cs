@@ -20,6 +20,8 @@ namespace Mitano.Tests
             Folder = Path.Combine(Path.GetTempPath(), "ralrania-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("STUB_DATA", Folder);
+            // A new App resets the static encryption provider that calendars decrypt with.
+            new App();
         }
 
         protected void Seed(string File, string Xml)
@@ -43,7 +45,11 @@ namespace Mitano.Tests
             int runs = Sync.History.Count;
             Sync.Start();
             for (int i = 0; i < 600 && Sync.History.Count == runs; i++)
+            {
+                // A window on this thread gets the worker's completion through its message loop.
+                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(50);
+            }
             Assert.True(Sync.History.Count > runs, "the sync did not complete");
             return Sync.LastSyncMsg;
         }

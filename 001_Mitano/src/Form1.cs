@@ -98,17 +98,17 @@ namespace Mitano
 
         private void refreshSyncs()
         {
+            Sync selected = sync;
             listViewSyncs.Items.Clear();
             foreach (Sync s in app.Syncs)
             {
                 ListViewItem item = new ListViewItem(new string[] { s.Name, s.LastSyncText, s.LastSyncMsg });
                 item.Tag = s;
                 listViewSyncs.Items.Add(item);
-                if (s == sync)
+                if (s == selected)
                     item.Selected = true;
             }
-            if (listViewSyncs.SelectedItems.Count == 0)
-                showSync(null);
+            showSync(app.Syncs.Contains(selected) ? selected : null);
         }
 
         private void timerRefresh_Tick(object sender, EventArgs e)
@@ -486,7 +486,6 @@ namespace Mitano
             if (sync == null)
                 return;
             sync.Save(app.Options.DebugFile);
-            MessageBox.Show("Saved " + app.Options.DebugFile, Text);
         }
 
         private void runScriptToolStripMenuItem_Click(object sender, EventArgs e)

@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Xml;
+using Mitano.Controls;
+using Mitano.Model;
+using Xunit;
+
+namespace Mitano.Tests
+{
+    public class NoticeTests : TestData
+    {
+        static string soon(int Seconds)
+        {
+            return DateTime.Now.AddSeconds(Seconds).ToString("yyyy-MM-ddTHH:mm:ss");
+        }
+
+        [Fact]
+        public void AnEventJustPastTheNoticeWindowRaisesTheAppsSyncAlert()
+        {
+            Seed("google.xml", "<google><account email='alice@mail.example' password='a1'/><account email='bob@mail.example' password='b1'>" +
+                "<feed url='http://www.google.com/calendar/feeds/default/private/full'><entry id='g1' uid='g1' title='Call'>" +
+                "<when startTime='" + soon(64) + "' endTime='" + soon(600) + "'/><who email='bob@mail.example'/></entry></feed></account></google>");
+            App app = new App();
+            Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
+            sync.ShowNotifyWindow = true;
+            sync.NotifyWindowMinutes = 1;
+            app.Syncs.Add(sync);
+            app.BuildCompleted(true);
+            SyncAlertEventArgs alert = null;
+            ManualResetEvent raised = new ManualResetEvent(false);
+            app.SyncAlert += (s, e) => { alert = e; raised.Set(); };
+
+            Run(sync);
+            Assert.True(raised.WaitOne(15000));
+            Assert.Equal("Call", alert.Items[0].Title);
+            Assert.Equal(sync.NotifyWindowDuration, alert.Duration);
+        }
+
+        [Fact]
+        public void AManualEventRaisesEventAlert()
+        {
+            Events events = new Events();
+            events.Add(new Event { Enabled = true, Title = "Tea", StartTime = DateTime.Now.AddSeconds(63), AlertMinutes = 1, NotifyWindowDuration = 4 });
+            events.Add(new Event { Enabled = true, Title = "Past", StartTime = DateTime.Now.AddHours(-1), AlertMinutes = 1 });
+            EventAlertEventArgs alert = null;
+            ManualResetEvent raised = new ManualResetEvent(false);
+            events.EventAlert += (s, e) => { alert = e; raised.Set(); };
+
+            typeof(Events).GetMethod("getNextEvents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(events, null);
+            Assert.True(raised.WaitOne(15000));
+            Assert.Equal("Tea", Assert.Single(alert.Items).Title);
+        }
+
+        XmlElement check(string Version)
+        {
+            string versions = Path.Combine(Folder, "Versions.xml");
+            File.WriteAllText(versions, "<Mitano><RalraNia Name='RalraNia' Version='" + Version + "' Url='http://updates.example/' /></Mitano>");
+            VersionChecker checker = new VersionChecker { Url = versions };
+            XmlElement found = null;
+            ManualResetEvent raised = new ManualResetEvent(false);
+            checker.AppNewVersionAvailable += e => { found = e.AppXml; raised.Set(); };
+            SynchronizationContext.SetSynchronizationContext(null);
+            checker.CheckForNewVersion();
+            raised.WaitOne(3000);
+            return found;
+        }
+
+        [Fact]
+        public void OnlyAHigherVersionIsAnnounced()
+        {
+            Assert.Equal("2.6", check("2.7").GetAttribute("Current"));
+            Assert.Null(check("2.6"));
+        }
+    }
+}
