@@ -301,8 +301,6 @@ namespace Mitano
             this.tabControl1.Name = "tabControl1";
             this.tabControl1.SelectedIndex = 0;
             this.tabControl1.TabIndex = 0;
-            this.tabControl1.Enter += new System.EventHandler(this.tabControl1_Enter);
-            this.tabControl1.Leave += new System.EventHandler(this.tabControl1_Leave);
             // 
             // tabSync
             // 
@@ -332,6 +330,8 @@ namespace Mitano
             this.tabCalendar.Padding = new System.Windows.Forms.Padding(3);
             this.tabCalendar.Text = "Calendars";
             this.tabCalendar.UseVisualStyleBackColor = true;
+            this.tabCalendar.Enter += new System.EventHandler(this.settings_Enter);
+            this.tabCalendar.Leave += new System.EventHandler(this.settings_Leave);
             // 
             // tabEntries
             // 
@@ -381,6 +381,8 @@ namespace Mitano
             // 
             this.propertyGridSync.Dock = System.Windows.Forms.DockStyle.Fill;
             this.propertyGridSync.Name = "propertyGridSync";
+            this.propertyGridSync.Enter += new System.EventHandler(this.settings_Enter);
+            this.propertyGridSync.Leave += new System.EventHandler(this.settings_Leave);
             // 
             // radioCal1
             // 

@@ -194,15 +194,15 @@ namespace Mitano
         }
 
         /// <summary>
-        /// While the settings are being edited the sync is locked, so no run starts on it.
+        /// While its settings or calendars are being edited the sync is locked, so no run starts on it.
         /// </summary>
-        private void tabControl1_Enter(object sender, EventArgs e)
+        private void settings_Enter(object sender, EventArgs e)
         {
             if (sync != null)
                 sync.Lock();
         }
 
-        private void tabControl1_Leave(object sender, EventArgs e)
+        private void settings_Leave(object sender, EventArgs e)
         {
             if (sync != null)
                 sync.Unlock();
