@@ -276,9 +276,11 @@ namespace Mitano.Controls
             timer.Tick += new EventHandler(timer_Tick0);
 
             this.Left = Screen.PrimaryScreen.WorkingArea.Width - this.Width;
-            // Height starts at 0 and Left is set so the right edge meets the working area's right
-            // edge; the opening animation grows it back to finalHeight.
-            this.Height = 0;
+            // Left is set so the right edge meets the working area's right edge. WndProc keeps the
+            // height at 0 as the animation starts; where no WM_WINDOWPOSCHANGING comes (Mono on X11)
+            // the window starts just tall enough for its controls, its lower part below the working
+            // area. The opening animation grows it to finalHeight.
+            this.Height = 30;
 
             timer.Start();
         }
@@ -320,7 +322,7 @@ namespace Mitano.Controls
 "7B 7B BF 7B 7B BF FF FF FF FF FF FF 7B 7B BF 71 71 CE 93 93 FA 50 4A A6 00 00 53 4C A9 A1 A1 FC 62 62 B0 FF FF FF FF FF FF 81 81 C0 7C 7C CF 7C 7C CF 81 81 C0 " +
 "FF FF FF FF FF FF 62 62 B0 A1 A1 FC 53 4C A9 00 00 54 4E AC A8 A8 FE 82 82 D1 67 67 B1 67 67 B1 82 82 D1 A8 A8 FE A8 A8 FE 82 82 D1 67 67 B1 67 67 B1 82 82 D1 " +
 "A8 A8 FE 54 4E AC 00 00 8A 8F C8 8A 87 DE AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF AD AD FF 8A 87 DE 89 8E C8 00 00 " +
-"C2 CE E3 8C 8F C9 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 8C 8F C9 C0 CE E2 00 00 ";
+"C2 CE E3 8C 8F C9 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 59 51 B0 8C 8F C9 C0 CE E2 00 00 00 ";
 
             var bytes2 = StringToByteArray(hex2);
 

@@ -163,7 +163,7 @@ namespace Mitano.Model
 
         public CalendarItem AddFromItem(CalendarItem Source)
         {
-            CalendarItem item = log.Wrap(CreateItem()) as CalendarItem;
+            CalendarItem item = (CalendarItem)log.Wrap(CreateItem());
             Source.CopyTo(item, true);
             return AddItem(item);
         }
