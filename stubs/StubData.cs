@@ -8,7 +8,11 @@ namespace Stubs
 {
     internal static class StubData
     {
-        internal static readonly object Lock = new object();
+        /// <summary>
+        /// One lock for the process: each stand-in assembly compiles this class, and the two Domino
+        /// builds share one file.
+        /// </summary>
+        internal static readonly object Lock = string.Intern("Stubs.StubData.Lock");
 
         internal static string Folder
         {

@@ -72,27 +72,34 @@ namespace Mitano.Tests
         }
 
         [Fact]
-        public void LoggersXmlCallLoggerTracesAWrappedCalendar()
+        public void LoggersXmlCallLoggerTracesTheSyncsCalendars()
         {
             string config = Path.Combine(Folder, "Loggers.xml");
             string calls = Path.Combine(Folder, "calls.log");
             File.WriteAllText(config, "<Loggers xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'><List>" +
                 "<Logger xsi:type='CallLogger' Level='Trace' LogFile='" + calls + "' /></List></Loggers>");
             LogManager.Load(config);
-            Loggers loggers = LogManager.GetLoggers();
+            Logger callLogger = LogManager.GetLoggers().List[0];
+            // The logger joins the loggers Sync wraps its calendars with.
+            Loggers syncLog = (Loggers)typeof(Sync).GetField("log", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            syncLog.AddLogger(callLogger);
+            Seed("google.xml", "<google><account email='alice@mail.example' password='a1'><feed url='http://www.google.com/calendar/feeds/default/private/full'>" +
+                "<entry id='e1' uid='u1' title='Planning'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
+                "<account email='bob@mail.example' password='b1'/></google>");
             try
             {
-                CalendarBase cal = (CalendarBase)loggers.Wrap(new CalendarGoogle());
-                Assert.False(cal.TestConnectivity(cal.Server, "nobody@mail.example", "x"));
+                Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
+                Assert.Equal("(Succeeded) 1 items added, 1 items updated", Run(sync));
             }
             finally
             {
-                loggers.Dispose();
+                syncLog.List.Remove(callLogger);
+                callLogger.Dispose();
                 LogManager.Load(Path.Combine(Folder, "none.xml"));
             }
             string log = File.ReadAllText(calls);
-            Assert.Contains("(Call  ) Mitano.Model.CalendarGoogle.TestConnectivity(Server=\"http://www.google.com/calendar/feeds/default/private/full\", Account=\"nobody@mail.example\"", log);
-            Assert.Contains("(Return) Mitano.Model.CalendarGoogle.TestConnectivity -> False", log);
+            Assert.Contains("(Call  ) Mitano.Model.CalendarGoogle.GetEntries(Options=\"Mitano.Model.ItemOptions\", SyncBack=\"1\", SyncForward=\"2\")", log);
+            Assert.Contains("(Return) Mitano.Model.CalendarGoogle.GetEntries -> True", log);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Mitano.Common {
     /// <summary>
     /// Intercepts Pre and/or Post executed methods
     /// </summary>
-    public class InterceptionProxy : RealProxy {
+    public class InterceptionProxy : RealProxy, IRemotingTypeInfo {
         public MarshalByRefObject instance;
         private CallMessageHandler pre;
         private ReturnMessageHandler post;
@@ -43,6 +43,18 @@ namespace Mitano.Common {
             pre = Pre;
             post = Post;
         }
+        /// <summary>
+        /// The proxy casts as its instance does (Mono asks this for 'as' and 'is').
+        /// </summary>
+        public bool CanCastTo(Type fromType, object o) {
+            return fromType.IsInstanceOfType(instance);
+        }
+
+        public string TypeName {
+            get { return instance.GetType().AssemblyQualifiedName; }
+            set { }
+        }
+
         public override IMessage Invoke(IMessage msg) {
             IMethodCallMessage call;
             IMethodReturnMessage ret;

@@ -163,7 +163,7 @@ namespace Mitano.Model
 
         public CalendarItem AddFromItem(CalendarItem Source)
         {
-            CalendarItem item = (CalendarItem)log.Wrap(CreateItem());
+            CalendarItem item = log.Wrap(CreateItem()) as CalendarItem;
             Source.CopyTo(item, true);
             return AddItem(item);
         }
