@@ -90,6 +90,9 @@ namespace Mitano.Tests
             {
                 Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
                 Assert.Equal("(Succeeded) 1 items added, 1 items updated", Run(sync));
+                StringWriter saved = new StringWriter();
+                new System.Xml.Serialization.XmlSerializer(typeof(Sync)).Serialize(saved, sync);
+                Assert.Contains("<Cal2 xsi:type=\"CalendarGoogle\" Server=\"http://www.google.com/calendar/feeds/default/private/full\" Account=\"bob@mail.example\"", saved.ToString());
             }
             finally
             {

@@ -75,6 +75,7 @@ namespace Mitano.Model
         /// One of the two calendars to be synchronized.
         /// Use the Direction property to indicate the direction of synchronization.
         /// </summary>
+        [XmlIgnore]
         public CalendarBase Cal1 
         {
             get
@@ -98,6 +99,7 @@ namespace Mitano.Model
         /// One of the two calendars to be synchronized.
         /// Use the Direction property to indicate the direction of synchronization.
         /// </summary>
+        [XmlIgnore]
         public CalendarBase Cal2
         {
             get
@@ -115,6 +117,25 @@ namespace Mitano.Model
             {
                 cal2 = (CalendarBase)log.Wrap(value);
             }
+        }
+
+        /// <summary>
+        /// The calendars as saved: the calendar itself, not the logging proxy around it, which the
+        /// serializer cannot read under Mono.
+        /// </summary>
+        [XmlElement("Cal1")]
+        [Browsable(false)]
+        public CalendarBase Cal1Saved { get { return unwrap(Cal1); } set { Cal1 = value; } }
+
+        [XmlElement("Cal2")]
+        [Browsable(false)]
+        public CalendarBase Cal2Saved { get { return unwrap(Cal2); } set { Cal2 = value; } }
+
+        private static CalendarBase unwrap(CalendarBase cal)
+        {
+            if (!System.Runtime.Remoting.RemotingServices.IsTransparentProxy(cal))
+                return cal;
+            return (CalendarBase)((InterceptionProxy)System.Runtime.Remoting.RemotingServices.GetRealProxy(cal)).instance;
         }
 
         /// <summary>
