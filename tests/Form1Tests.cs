@@ -112,6 +112,17 @@ namespace Mitano.Tests
         }
 
         [Fact]
+        public void ASecondLaunchIsDetectedAndSignalled()
+        {
+            string name = "RalraNia " + Guid.NewGuid();
+            Assert.False(Mitano.Common.AppSingleton.IsAlreadyRunning(name, true));
+            Assert.True(Mitano.Common.AppSingleton.IsAlreadyRunning(name, true));
+            Mitano.Common.AppSingleton.SwitchTo(Program.WM_SHOWME);
+
+            Assert.InRange(Program.WM_SHOWME, 0xC000, 0xFFFF);
+        }
+
+        [Fact]
         public void TheTimerSyncsOnlyWithinTheHours()
         {
             Func<int, int, int, bool> isSyncHour = (from, to, hour) => (bool)typeof(Form1).GetMethod("IsSyncHour", BindingFlags.Static | BindingFlags.NonPublic)
