@@ -12,12 +12,12 @@ namespace Mitano.Tests
     /// </summary>
     public class WebDavTests : TestData
     {
-        const string Folder = "http://exchange.acme.example/exchange/alice/Calendar";
+        const string CalendarFolder = "http://exchange.acme.example/exchange/alice/Calendar";
         WebDavServer server = new WebDavServer();
 
         public WebDavTests()
         {
-            Seed("webdav.xml", "<webdav><account user='alice' domain='ACME' password='w1'/><folder path='/exchange/alice/Calendar' calendar='" + Folder + "'/></webdav>");
+            Seed("webdav.xml", "<webdav><account user='alice' domain='ACME' password='w1'/><folder path='/exchange/alice/Calendar' calendar='" + CalendarFolder + "'/></webdav>");
             server.Start(80);
         }
 
@@ -30,9 +30,9 @@ namespace Mitano.Tests
         [Fact]
         public void TestConnectivityChecksTheAccount()
         {
-            CalendarWebDav webDav = new CalendarWebDav { Server = Folder };
-            Assert.True(webDav.TestConnectivity(Folder, "ACME\\alice", "w1"));
-            WebException ex = Assert.Throws<WebException>(() => webDav.TestConnectivity(Folder, "ACME\\alice", "wrong"));
+            CalendarWebDav webDav = new CalendarWebDav { Server = CalendarFolder };
+            Assert.True(webDav.TestConnectivity(CalendarFolder, "ACME\\alice", "w1"));
+            WebException ex = Assert.Throws<WebException>(() => webDav.TestConnectivity(CalendarFolder, "ACME\\alice", "wrong"));
             Assert.Contains("401", ex.Message);
         }
 
@@ -41,7 +41,7 @@ namespace Mitano.Tests
         {
             Seed("google.xml", "<google><account email='bob@mail.example' password='b1'><feed url='http://www.google.com/calendar/feeds/default/private/full'>" +
                 "<entry id='g1' uid='g1' title='Gym'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><who email='bob@mail.example'/></entry></feed></account></google>");
-            CalendarWebDav webDav = new CalendarWebDav { Server = Folder, Account = "ACME\\alice", Password = "w1" };
+            CalendarWebDav webDav = new CalendarWebDav { Server = CalendarFolder, Account = "ACME\\alice", Password = "w1" };
             Sync sync = NewSync(Google("bob@mail.example", "b1"), webDav, SyncDirection.LeftToRight);
 
             Run(sync);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace Mitano.Common
@@ -12,30 +11,11 @@ namespace Mitano.Common
         public event EventHandler<ListItemEventArgs> ItemAdded;
         public event EventHandler<ListRangeEventArgs> RangeAdded;
 
-        private bool addingRange;
-
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            if (!addingRange && ItemAdded != null)
+            if (ItemAdded != null)
                 ItemAdded(this, new ListItemEventArgs(index));
-        }
-
-        public void AddRange(IEnumerable<T> Items)
-        {
-            int start = Count;
-            addingRange = true;
-            try
-            {
-                foreach (T item in Items)
-                    Add(item);
-            }
-            finally
-            {
-                addingRange = false;
-            }
-            if (RangeAdded != null && Count > start)
-                RangeAdded(this, new ListRangeEventArgs(start, Count - start));
         }
     }
 }
