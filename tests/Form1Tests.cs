@@ -91,7 +91,8 @@ namespace Mitano.Tests
         public void EntriesAreListedWithTheirMatchAndSavedToTheDebugFile()
         {
             Seed("google.xml", "<google><account email='alice@mail.example' password='a1'><feed url='http://www.google.com/calendar/feeds/default/private/full'>" +
-                "<entry id='e1' uid='u1' title='Planning'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
+                "<entry id='e1' uid='u1' title='Planning'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><who email='alice@mail.example'/></entry>" +
+                "<entry id='e2' uid='u2' title='Review'><when startTime='" + At(5) + "' endTime='" + At(6) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
                 "<account email='bob@mail.example' password='b1'/></google>");
             Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             app.Syncs.Add(sync);
@@ -106,9 +107,9 @@ namespace Mitano.Tests
 
             app.Options.DebugFile = Path.Combine(Folder, "Debug.xml");
             click("saveDebugFileToolStripMenuItem_Click");
-            string debug = File.ReadAllText(app.Options.DebugFile);
-            Assert.Contains("<Cal1.Entries>", debug);
-            Assert.Contains("Planning", debug.Substring(debug.IndexOf("<Google.Entries")));
+            System.Xml.Linq.XElement debug = System.Xml.Linq.XElement.Load(app.Options.DebugFile);
+            foreach (string side in new[] { "Cal1.Entries", "Cal2.Entries" })
+                Assert.Equal(new[] { "Planning", "Review" }, debug.Element(side).Element("ArrayOfCalendarItem").Elements().Select(e => (string)e.Attribute("Title")).OrderBy(t => t));
         }
 
         [Fact]

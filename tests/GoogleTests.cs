@@ -64,6 +64,35 @@ namespace Mitano.Tests
         }
 
         [Fact]
+        public void AFailedSyncSaysSoUntilThePasswordAndProfileArePutRight()
+        {
+            seed();
+            Sync sync = NewSync(new CalendarOutlook { Server = "local", Account = "alice" }, Google("alice@mail.example", "wrong"), SyncDirection.LeftToRight);
+
+            Assert.StartsWith("(Failed) Outlook has no default profile., Invalid credentials", Run(sync));
+            Assert.Equal(sync.LastSyncMsg, sync.History[0].Message);
+
+            Seed("outlook.xml", "<outlook><appointment entryId='O1' subject='Board' start='" + At(2) + "' end='" + At(3) + "'/></outlook>");
+            sync.Cal2.Password = "a1";
+            Assert.StartsWith("(Succeeded) 1 items added", Run(sync));
+            Assert.Contains("title=\"Board\"", Stored("google.xml"));
+        }
+
+        [Fact]
+        public void ARecurrenceTextGivesTheStartTimeOfItsZone()
+        {
+            foreach (DateTime start in new[] { new DateTime(2026, 1, 15, 9, 0, 0), new DateTime(2026, 7, 15, 9, 0, 0) })
+                Assert.Equal(start, new RecurInfoRFC2445(new RecurInfo(start, start.AddHours(1)) { Frequency = RecurFrequency.Daily }.Value).StartTime);
+
+            // New York: -0500, and -0400 from the second Sunday of March to the first of November.
+            string newYork = "BEGIN:VTIMEZONE\r\nTZID:America/New_York\r\nBEGIN:STANDARD\r\nTZOFFSETFROM:-0400\r\nTZOFFSETTO:-0500\r\nRRULE:FREQ=YEARLY;BYMONTH=11;BYDAY=1SU\r\nEND:STANDARD\r\n" +
+                "BEGIN:DAYLIGHT\r\nTZOFFSETFROM:-0500\r\nTZOFFSETTO:-0400\r\nRRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=2SU\r\nEND:DAYLIGHT\r\nEND:VTIMEZONE\r\n";
+            Func<string, DateTime> start9 = date => new RecurInfoRFC2445("DTSTART;TZID=America/New_York:" + date + "T090000\r\nRRULE:FREQ=DAILY\r\n" + newYork).StartTime;
+            Assert.Equal(new DateTime(2026, 1, 15, 14, 0, 0, DateTimeKind.Utc).ToLocalTime(), start9("20260115"));
+            Assert.Equal(new DateTime(2026, 7, 15, 13, 0, 0, DateTimeKind.Utc).ToLocalTime(), start9("20260715"));
+        }
+
+        [Fact]
         public void TestExecuteInsertsItsEvent()
         {
             Seed("google.xml", "<google><account email='test.account@mail.example' password='&lt;password&gt;'/></google>");

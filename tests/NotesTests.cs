@@ -65,6 +65,26 @@ namespace Mitano.Tests
         }
 
         [Fact]
+        public void Notes8RepeatsAsRDateReachGoogleWithTheirDatesAndReadBack()
+        {
+            double[] hours = { 2, 26, 50 };
+            seed(doc("A3", null, text("Subject", "Course"), text("$AlarmOffset", "-10"), dates("CalendarDateTime", hours.Select(At).ToArray()),
+                dates("StartDateTime", hours.Select(At).ToArray()), dates("EndDateTime", hours.Select(h => At(h + 1)).ToArray())));
+            Seed("google.xml", Google2);
+            CalendarNotes8 notes = new CalendarNotes8 { Server = "Mail01/Acme", Account = "mail\\alice.nsf", Password = "id1", CalendarRepeats = CalendarRepeats.UseRDate };
+            Sync sync = NewSync(notes, Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
+            Func<double, string> utc = h => DateTime.Parse(At(h)).ToUniversalTime().ToString("yyyyMMddTHHmmssZ");
+            string rdate = "RDATE:VALUE=PERIOD:" + string.Join(",", hours.Select(h => utc(h) + "/" + utc(h + 1)));
+
+            Assert.Equal("(Succeeded) 1 items added, 1 items updated", Run(sync));
+            Assert.Contains(rdate, Stored("google.xml"));
+            Assert.DoesNotContain("RRULE", Stored("google.xml"));
+            Assert.StartsWith("(Succeeded)", Run(sync));
+            Assert.Equal("(Succeeded) No changes required", Run(sync));
+            Assert.Equal(rdate, sync.Cal2.Entries[0].RecurInfo.Value.Split('\n').Last());
+        }
+
+        [Fact]
         public void GoogleToNotes6MakesNewDocuments()
         {
             seed();

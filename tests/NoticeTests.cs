@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Xml;
@@ -15,12 +17,17 @@ namespace Mitano.Tests
             return DateTime.Now.AddSeconds(Seconds).ToString("yyyy-MM-ddTHH:mm:ss");
         }
 
+        static string entry(string Title, int Seconds)
+        {
+            return "<entry id='" + Title + "' uid='" + Title + "' title='" + Title + "'><when startTime='" + soon(Seconds) + "' endTime='" + soon(600) + "'/><who email='bob@mail.example'/></entry>";
+        }
+
         [Fact]
-        public void AnEventJustPastTheNoticeWindowRaisesTheAppsSyncAlert()
+        public void EntriesDueAtOneNoticeTimeShareTheAppsSyncAlert()
         {
             Seed("google.xml", "<google><account email='alice@mail.example' password='a1'/><account email='bob@mail.example' password='b1'>" +
-                "<feed url='http://www.google.com/calendar/feeds/default/private/full'><entry id='g1' uid='g1' title='Call'>" +
-                "<when startTime='" + soon(64) + "' endTime='" + soon(600) + "'/><who email='bob@mail.example'/></entry></feed></account></google>");
+                "<feed url='http://www.google.com/calendar/feeds/default/private/full'>" + entry("Lunch", 80) + entry("Review", 64) + entry("Standup", 64) +
+                "</feed></account></google>");
             App app = new App();
             Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             sync.ShowNotifyWindow = true;
@@ -33,21 +40,28 @@ namespace Mitano.Tests
 
             Run(sync);
             Assert.True(raised.WaitOne(15000));
-            Assert.Equal("Call", alert.Items[0].Title);
+            Assert.Equal(new[] { "Review", "Standup" }, alert.Items.Select(i => i.Title));
             Assert.Equal(sync.NotifyWindowDuration, alert.Duration);
         }
 
         [Fact]
-        public void AManualEventRaisesEventAlert()
+        public void ANearEnabledManualEventRaisesEventAlertAndAFarOneWaits()
         {
             Events events = new Events();
-            events.Add(new Event { Enabled = true, Title = "Tea", StartTime = DateTime.Now.AddSeconds(63), AlertMinutes = 1, NotifyWindowDuration = 4 });
+            events.Add(new Event { Enabled = true, Title = "Far", StartTime = DateTime.Now.AddDays(30), AlertMinutes = 1 });
             events.Add(new Event { Enabled = true, Title = "Past", StartTime = DateTime.Now.AddHours(-1), AlertMinutes = 1 });
             EventAlertEventArgs alert = null;
             ManualResetEvent raised = new ManualResetEvent(false);
             events.EventAlert += (s, e) => { alert = e; raised.Set(); };
+            Action arm = () => typeof(Events).GetMethod("getNextEvents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(events, null);
 
-            typeof(Events).GetMethod("getNextEvents", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(events, null);
+            arm();
+            events.OnTimerCallBack(new List<Event>(events));
+            Assert.Null(alert);
+
+            events.Add(new Event { Enabled = false, Title = "Off", StartTime = DateTime.Now.AddSeconds(63), AlertMinutes = 1 });
+            events.Add(new Event { Enabled = true, Title = "Tea", StartTime = DateTime.Now.AddSeconds(63), AlertMinutes = 1, NotifyWindowDuration = 4 });
+            arm();
             Assert.True(raised.WaitOne(15000));
             Assert.Equal("Tea", Assert.Single(alert.Items).Title);
         }

@@ -7,6 +7,7 @@ namespace Mitano.Tests
     {
         App app;
         Sync sync;
+        Sync noPassword;
 
         public PasswordTests()
         {
@@ -14,6 +15,8 @@ namespace Mitano.Tests
             app = new App();
             sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             app.Syncs.Add(sync);
+            noPassword = new Sync { Cal1 = new CalendarOutlook { Server = "local", Account = "alice" } };
+            app.Syncs.Add(noPassword);
             app.BuildCompleted(true);
         }
 
@@ -23,6 +26,8 @@ namespace Mitano.Tests
             Assert.True(app.SetPassword("", "m1"));
             Assert.NotEqual("a1", sync.Cal1.Password);
             Assert.Equal("(Succeeded) No changes required", Run(sync));
+            Seed("outlook.xml", "<outlook/>");
+            Assert.True(noPassword.Cal1.Connect());
 
             Assert.True(app.SetPassword("m1", "m2"));
             Assert.True(app.ValidatePassword("m2"));
@@ -32,6 +37,8 @@ namespace Mitano.Tests
             Assert.False(app.Options.HasPassword);
             Assert.Equal("a1", sync.Cal1.Password);
             Assert.Equal("b1", sync.Cal2.Password);
+            Assert.Null(noPassword.Cal1.Password);
+            Assert.Null(noPassword.Cal2.Password);
         }
 
         [Fact]

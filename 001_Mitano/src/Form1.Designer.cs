@@ -358,6 +358,7 @@ namespace Mitano
             this.tabEvents.Controls.Add(this.textQuickAdd);
             this.tabEvents.Name = "tabEvents";
             this.tabEvents.Padding = new System.Windows.Forms.Padding(3);
+            this.tabEvents.Size = new System.Drawing.Size(564, 344);
             this.tabEvents.Text = "Events";
             this.tabEvents.UseVisualStyleBackColor = true;
             // 

@@ -152,7 +152,7 @@ namespace Mitano
             sync = selected;
             if (sync != null)
                 sync.CalendarClassChanged += new EventHandler(sync_CalendarClassChanged);
-            tabControl1.Enabled = sync != null;
+            tabSync.Enabled = tabCalendar.Enabled = tabEntries.Enabled = tabHistory.Enabled = sync != null;
             propertyGridSync.SelectedObject = sync;
             showCalendar();
             showEntries();
@@ -447,6 +447,7 @@ namespace Mitano
             if (listBoxEvents.SelectedIndex < 0)
                 return;
             app.Events.RemoveAt(listBoxEvents.SelectedIndex);
+            propertyGridEvent.SelectedObject = null;
             refreshEvents();
             rearmEvents();
         }
@@ -505,7 +506,6 @@ namespace Mitano
         private void runScript(string Filename)
         {
             OutputWriter output = new OutputWriter(listBoxOutput);
-            tabControl1.Enabled = true;
             tabControl1.SelectedTab = tabOutput;
             try
             {

@@ -175,7 +175,7 @@ namespace Mitano.Common
             }
 
         /// <summary>Find actual day of month</summary>
-        private static int actualDay(SystemTime systemTime, int year)
+        internal static int actualDay(SystemTime systemTime, int year)
             {
             DateTime monthStartDate = new DateTime(year, systemTime.Month, 1);
             int monthStartDayOfWeek = (int)monthStartDate.DayOfWeek;

@@ -56,7 +56,7 @@ namespace Mitano.Common
 
         public override void DebugCall(MarshalByRefObject Object, IMethodCallMessage Message)
         {
-            if (Level==LogLevel.None||LogManager.IsSuspended)
+            if (Level==LogLevel.Off||LogManager.IsSuspended)
                 return;
             if (ignore(Object, Message.MethodName))
                 return;
@@ -89,7 +89,7 @@ namespace Mitano.Common
 
         public override void DebugReturn(MarshalByRefObject Object, IMethodReturnMessage Message)
         {
-            if (Level == LogLevel.None || LogManager.IsSuspended)
+            if (Level == LogLevel.Off || LogManager.IsSuspended)
                 return;
             if (ignore(Object, Message.MethodName))
                 return;

@@ -14,11 +14,7 @@ namespace Mitano.Common
 		Warning,
 		Notice,
 		Information,
-		Trace,
-		None = Off,
-		Info = Information,
-		Debug = Information,
-		Verbose = Trace
+		Trace
 	}
 
 	public enum FileLoggerRollover

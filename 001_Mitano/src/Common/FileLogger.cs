@@ -247,7 +247,7 @@ namespace Mitano.Common
         /// <param name="Exception">The exception to log.</param>
         public override void Write(LogLevel Level, LogCategory Category, Object Message, Exception Exception)
         {
-            if (this.Level == LogLevel.None || Level > this.Level)
+            if (this.Level == LogLevel.Off || Level > this.Level)
                 return;
             // A message without category, or with None, always passes; otherwise at least one flag
             // must match Categories.
@@ -279,7 +279,7 @@ namespace Mitano.Common
         /// <param name="Args">The arguments to be used using the format string.</param>
         public override void WriteFormat(LogLevel Level, LogCategory Category, String Format, params object[] Args)
         {
-            if (this.Level == LogLevel.None || Level > this.Level)
+            if (this.Level == LogLevel.Off || Level > this.Level)
                 return;
             if (Category != null && Category.Category != LogCategory.None && (Category.Category & Categories) == 0)
                 return;

@@ -36,6 +36,7 @@ namespace Mitano.Model
             {
                 password = value;
                 PasswordText = null;
+                Connected = false;
             }
         }
         [XmlIgnore]
@@ -107,6 +108,7 @@ namespace Mitano.Model
 
         public virtual bool Connect()
         {
+            connectEx = null;
             if (String.IsNullOrEmpty(PasswordText))
             {
                 if (App.EncryptionProvider == null)
@@ -187,7 +189,7 @@ namespace Mitano.Model
         }
         public virtual void Save(UpdateStats Stats)
         {
-            log.WriteFormat(LogLevel.Info, "{1} entries to process, {2} dirty", GetType().ToString(), Entries.Count, DirtyCount);
+            log.WriteFormat(LogLevel.Information, "{1} entries to process, {2} dirty", GetType().ToString(), Entries.Count, DirtyCount);
             if (DirtyCount == 0)
                 return;
 
@@ -195,9 +197,9 @@ namespace Mitano.Model
             foreach (CalendarItem item in entries)
             {
                 if (!item.IsDirty)
-                    log.WriteFormat(LogLevel.Info, "Ignoring - IsDirty={1} {2}", GetType().ToString(), item.IsDirty, item);
+                    log.WriteFormat(LogLevel.Information, "Ignoring - IsDirty={1} {2}", GetType().ToString(), item.IsDirty, item);
                 else if (item.IsRepetition && !SyncRepetitions)
-                    log.WriteFormat(LogLevel.Info, "Ignoring - IsRepetition={1} {2}", GetType().ToString(), item.IsRepetition, item);
+                    log.WriteFormat(LogLevel.Information, "Ignoring - IsRepetition={1} {2}", GetType().ToString(), item.IsRepetition, item);
                 else if (item.IsInserting)
                 {
                     try

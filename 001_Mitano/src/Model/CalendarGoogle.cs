@@ -202,7 +202,7 @@ namespace Mitano.Model
 
             foreach (EventEntry entry in returnFeed.Entries)
             {
-                log.WriteFormat(LogLevel.Debug, "The batch operation with ID {0} ended with code {1} : {2}", entry.BatchData.Id, entry.BatchData.Status.Code, entry.BatchData.Status.Reason);
+                log.WriteFormat(LogLevel.Information, "The batch operation with ID {0} ended with code {1} : {2}", entry.BatchData.Id, entry.BatchData.Status.Code, entry.BatchData.Status.Reason);
                 if (Stats != null && entry.BatchData.Status.Code > 299)
                 {
                     Stats.Errors++;

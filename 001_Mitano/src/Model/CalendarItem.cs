@@ -49,6 +49,7 @@ namespace Mitano.Model
 		/// Returns the underlying Exchange object or Lotus Notes object or whatever.
 		/// </summary>
 		[Browsable(false)]
+		[XmlIgnore]
 		public object EntryObject { get { return entry; } set { entry = value; } }
 		
 		[XmlAttribute]
@@ -317,9 +318,9 @@ namespace Mitano.Model
 		public bool Equals(object obj, int Depth)
 		{
 			ItemDifference diff = getFirstDifference(obj);
-			// The difference and the values that caused it are logged at verbose level on every
+			// The difference and the values that caused it are logged at trace level on every
 			// comparison.
-			log.WriteFormat(Mitano.Common.LogLevel.Verbose, "Difference={0} {1}", diff, getDiffValues(this, obj, diff));
+			log.WriteFormat(Mitano.Common.LogLevel.Trace, "Difference={0} {1}", diff, getDiffValues(this, obj, diff));
 			return diff == ItemDifference.None;
 		}
 		public override string ToString() { return ToString(ItemFormat.Brief); }

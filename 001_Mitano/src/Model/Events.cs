@@ -32,9 +32,9 @@ namespace Mitano.Model
         Timer timer;
 
         /// <summary>
-        /// Picks the events whose reminder time (start minus AlertMinutes) is the earliest still
-        /// ahead; events sharing that time are batched together. With an empty list no timer is
-        /// set.
+        /// Picks the enabled events whose reminder time (start minus AlertMinutes) is the earliest
+        /// still ahead; events sharing that time are batched together. With an empty list no timer
+        /// is set.
         /// </summary>
         internal void getNextEvents()
         {
@@ -53,9 +53,9 @@ namespace Mitano.Model
                 DateTime minTime = DateTime.Now.AddMinutes(e.AlertMinutes);
                 // Example: start 10:30 with AlertMinutes 15 gives a reminder at 10:15, and the
                 // event counts only while its start is more than 15 minutes away.
-                if (e.StartTime.Ticks > minTime.Ticks && e.StartTime.AddMinutes(-e.AlertMinutes).Ticks <= nextAlert.Ticks)
+                if (e.Enabled && e.StartTime.Ticks > minTime.Ticks && e.StartTime.AddMinutes(-e.AlertMinutes).Ticks <= nextAlert.Ticks)
                 {
-                    if (e.StartTime.Ticks < nextAlert.Ticks)
+                    if (e.StartTime.AddMinutes(-e.AlertMinutes).Ticks < nextAlert.Ticks)
                         result.Clear();
                     result.Add(e);
                     nextAlert = e.StartTime.AddMinutes(-e.AlertMinutes);
@@ -66,13 +66,14 @@ namespace Mitano.Model
                 return;
             var ts = nextAlert.Subtract(DateTime.Now);
             // One extra second lets the callback run just after the reminder time, so the next
-            // scan skips the events just raised. Period 0 means the timer fires once.
-            timer = new Timer(OnTimerCallBack, result, (int)ts.TotalMilliseconds + 1000, 0);
+            // scan skips the events just raised. Period 0 means the timer fires once. A reminder
+            // further off than the timer can wait is looked at again when it fires.
+            timer = new Timer(OnTimerCallBack, result, (int)Math.Min(ts.TotalMilliseconds + 1000, int.MaxValue), 0);
         }
 
         public void OnTimerCallBack(Object state)
         {
-            if(eventAlert != null)
+            if(eventAlert != null && DateTime.Now >= nextAlert)
                 eventAlert(this, new EventAlertEventArgs((List <Event>)state));
             // Re-arms for the next reminder after each alert.
             getNextEvents();

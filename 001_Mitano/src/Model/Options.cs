@@ -119,7 +119,7 @@ namespace Mitano.Model
         // encrypt string
         public string Encrypt(string Text)
         {
-            if (!HasPassword)
+            if (!HasPassword || String.IsNullOrEmpty(Text))
                 return Text;
 
             return encryption.Encrypt(Text);
@@ -128,7 +128,7 @@ namespace Mitano.Model
         // decrypt value
         public string Decrypt(string Text)
         {
-            if (!HasPassword)
+            if (!HasPassword || String.IsNullOrEmpty(Text))
                 return Text;
 
             return encryption.Decrypt(Text);

@@ -39,7 +39,7 @@ namespace Mitano.Model {
 		/// <summary>
 		/// Returns the RFC 2445 formatted string representing the current object.
 		/// </summary>
-		public string Value {
+		public virtual string Value {
 			get {
 				return RecurInfoPersistRFC2445.GetRecurrence(this);
 			}

@@ -40,5 +40,10 @@ namespace Mitano.Model
             }
             return sb.ToString();
         }
+
+        /// <summary>
+        /// The RDATE text above, which is what a calendar saves.
+        /// </summary>
+        public override string Value { get { return ToString(); } }
     }
 }

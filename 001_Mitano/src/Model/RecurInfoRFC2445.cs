@@ -10,6 +10,11 @@ namespace Mitano.Model
         [TypeConverter(typeof(ExpandableObjectConverter))]
         public TimeZoneRFC2445 tz { get; set; }
 
+        /// <summary>
+        /// The periods of an RDATE, null when the text has none.
+        /// </summary>
+        private List<EventTime> rdates;
+
         public RecurInfoRFC2445(string Value)
         {
             tz = new TimeZoneRFC2445();
@@ -42,7 +47,8 @@ namespace Mitano.Model
                     case "DTSTART":
                         i++;
                         // "DTSTART;TZID=N:yyyyMMddTHHmmss" becomes DTSTART, TZID, N, time, so
-                        // skipping two tokens lands on the time.
+                        // skipping two tokens lands on the time; a VALUE=DATE-TIME is skipped too.
+                        if (x[i] == "VALUE") i += 2;
                         hasTZData = x[i].Substring(0, 4) == "TZID";
                         tzName = hasTZData ? x[i + 1] : "";
                         if (hasTZData) i += 2;
@@ -51,10 +57,23 @@ namespace Mitano.Model
 
                     case "DTEND":
                         i++;
+                        if (x[i] == "VALUE") i += 2;
                         hasTZData = x[i].Substring(0, 4) == "TZID";
                         tzName = hasTZData ? x[i + 1] : "";
                         if (hasTZData) i += 2;
                         FinishTime = getTime(x[i], tzName);
+                        break;
+
+                    case "RDATE":
+                        i++;
+                        // "RDATE:VALUE=PERIOD:start/end,start/end" as RecurInfoRDate writes it.
+                        if (x[i] == "VALUE") i += 2;
+                        rdates = new List<EventTime>();
+                        foreach (string period in x[i].Split(','))
+                        {
+                            string[] times = period.Split('/');
+                            rdates.Add(new EventTime(getTime(times[0], tzName), getTime(times[times.Length - 1], tzName)));
+                        }
                         break;
 
                     case "INTERVAL":
@@ -159,8 +178,13 @@ namespace Mitano.Model
             else
                 result = tz.Adjust(new DateTime(y, M, d, h, m, s, DateTimeKind.Unspecified), tzName);
 
-            // ToLocalTime treats an Unspecified value as UTC.
+            // Adjust gives UTC, or local time for a zone it does not know.
             return result.ToLocalTime();
         }
+
+        /// <summary>
+        /// An RDATE read is written back as one; otherwise the rule fields are.
+        /// </summary>
+        public override string Value { get { return rdates == null ? base.Value : new RecurInfoRDate(rdates).Value; } }
     }
 }

@@ -639,6 +639,8 @@ namespace Mitano.Model
         /// </summary>
         private void worker_SyncCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // An error thrown while fetching entries ends the run outside its try; it is the run's error.
+            if (e.Error != null) { syncEx = e.Error; }
             // The history entry below takes its message from Stats after this update.
             updateStats();
 
@@ -648,7 +650,7 @@ namespace Mitano.Model
             //get next event
             getNextEvents();
 
-            log.WriteFormat(LogLevel.Debug, "Completed: {1}", Name, Stats.ToString());
+            log.WriteFormat(LogLevel.Information, "Completed: {1}", Name, Stats.ToString());
         }
 
         /// <summary>
@@ -687,7 +689,7 @@ namespace Mitano.Model
             try
             {
                 // Cleared only after both fetches. An exception from GetEntries ends DoWork before
-                // this line and leaves the previous run's value.
+                // this line; worker_SyncCompleted keeps it as the run's error.
                 syncEx = null;
                 log.Write(LogLevel.Trace, "RightToLeft");
                 // Direction is read as bit flags: 2 runs right to left, 1 runs left to right, and
@@ -1018,7 +1020,7 @@ namespace Mitano.Model
                         if (time.StartTime.AddMinutes(-NotifyWindowMinutes).Ticks <= NextAlert.Ticks)
                         {
                             //clear for faster array
-                            if (time.StartTime.Ticks < NextAlert.Ticks) { alerts.Clear(); }
+                            if (time.StartTime.AddMinutes(-NotifyWindowMinutes).Ticks < NextAlert.Ticks) { alerts.Clear(); }
 
                             //not yet
                             alerts.Add(item);
@@ -1034,13 +1036,14 @@ namespace Mitano.Model
             //set next timer event
             TimeSpan timeLeft = NextAlert.Subtract(System.DateTime.Now);
             // This is System.Threading.Timer. It fires once, one second after NextAlert, on a pool
-            // thread, so SyncAlert handlers must marshal to the UI themselves.
-            timer = new Timer(new TimerCallback(OnTimerCallBack), alerts, (int)timeLeft.TotalMilliseconds + 1000, 0);
+            // thread, so SyncAlert handlers must marshal to the UI themselves. A NextAlert further
+            // off than the timer can wait is looked at again when it fires.
+            timer = new Timer(new TimerCallback(OnTimerCallBack), alerts, (int)Math.Min(timeLeft.TotalMilliseconds + 1000, int.MaxValue), 0);
         }
 
         public void OnTimerCallBack(Object state)
         {
-            if (SyncAlert != null)
+            if (SyncAlert != null && DateTime.Now >= NextAlert)
             {
                 // state is the item list captured when this timer was set, not the current
                 // entries.

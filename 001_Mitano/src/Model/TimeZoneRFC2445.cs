@@ -97,9 +97,34 @@ namespace Mitano.Model
             daylight = new TimeZonePeriod();
         }
 
+        /// <summary>
+        /// Turns a time of the named zone into UTC by the zone's daylight offset from the day its
+        /// BYMONTH/BYDAY rule gives up to the day of the standard one, and by the standard offset
+        /// otherwise. A zone that was not parsed is taken as local time.
+        /// </summary>
         public DateTime Adjust(DateTime DateTime, string TimeZoneName)
         {
-            return DateTime;
+            TimeZoneRFC2445 zone;
+            if (!timezones.TryGetValue(TimeZoneName, out zone))
+                return System.DateTime.SpecifyKind(DateTime, DateTimeKind.Local);
+
+            TimeZonePeriod period = zone.standard;
+            if (zone.daylight.month > 0 && zone.standard.month > 0)
+            {
+                DateTime from = changeDay(zone.daylight, DateTime.Year), to = changeDay(zone.standard, DateTime.Year);
+                if (from < to ? DateTime >= from && DateTime < to : DateTime >= from || DateTime < to)
+                    period = zone.daylight;
+            }
+            return new DateTime(DateTime.Ticks, DateTimeKind.Utc).AddHours(-period.toHH).AddMinutes(-period.toMM);
+        }
+
+        /// <summary>
+        /// The day in the year that a period's rule names; week 5 or -1 is the last such day.
+        /// </summary>
+        private static DateTime changeDay(TimeZonePeriod Period, int Year)
+        {
+            SYSTEMTIME rule = new SYSTEMTIME { Month = (short)Period.month, Day = (short)(Period.week < 0 ? 5 : Period.week), DayOfWeek = (short)Period.day };
+            return new DateTime(Year, Period.month, TimeZoneInformation.actualDay(new SystemTime(rule), Year));
         }
     }
 }

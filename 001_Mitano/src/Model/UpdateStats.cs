@@ -93,8 +93,8 @@ namespace Mitano.Model
         }
 
         /// <summary>
-        /// While a run is going this returns "In Progress"; before any sync (LastSync is MinValue)
-        /// it returns an empty string.
+        /// While a run is going this returns "In Progress"; before any run has recorded a sync or an
+        /// error it returns an empty string.
         /// </summary>
         public string Message
         {
@@ -102,7 +102,8 @@ namespace Mitano.Model
             {
                 if (IsInProgress)
                     return "In Progress";
-                if (LastSync == DateTime.MinValue)
+                if (LastSync == DateTime.MinValue && String.IsNullOrEmpty(Cal1ConnectError)
+                    && String.IsNullOrEmpty(Cal2ConnectError) && String.IsNullOrEmpty(SyncError))
                     return "";
 
                 List<string> result = new List<string>();
