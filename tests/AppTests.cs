@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Mitano.Common;
 using Mitano.Model;
@@ -77,7 +78,7 @@ namespace Mitano.Tests
             string config = Path.Combine(Folder, "Loggers.xml");
             string calls = Path.Combine(Folder, "calls.log");
             File.WriteAllText(config, "<Loggers xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'><List>" +
-                "<Logger xsi:type='CallLogger' Level='Trace' LogFile='" + calls + "' /></List></Loggers>");
+                "<Logger xsi:type='CallLogger' Level='Trace' LogFile='" + calls + "' IncludeTypes='Mitano.Model.CalendarGoogle' ExcludeTypes='NoSuchType' /></List></Loggers>");
             LogManager.Load(config);
             Logger callLogger = LogManager.GetLoggers().List[0];
             // The logger joins the loggers Sync wraps its calendars with.
@@ -103,6 +104,35 @@ namespace Mitano.Tests
             string log = File.ReadAllText(calls);
             Assert.Contains("(Call  ) Mitano.Model.CalendarGoogle.GetEntries(Options=\"Mitano.Model.ItemOptions\", SyncBack=\"1\", SyncForward=\"2\")", log);
             Assert.Contains("(Return) Mitano.Model.CalendarGoogle.GetEntries -> True", log);
+        }
+
+        [Fact]
+        public void AFileLoggerNumbersItsRunsAndKeepsTheNewest()
+        {
+            StringWriter saved = new StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(FileLogger)).Serialize(saved, new FileLogger { Append = false });
+            FileLogger logger = (FileLogger)new System.Xml.Serialization.XmlSerializer(typeof(FileLogger)).Deserialize(new StringReader(saved.ToString()));
+            Assert.False(logger.Append);
+
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Folder;
+            try
+            {
+                logger.LogFile = "run.log";
+                logger.Rollover = FileLoggerRollover.Execution;
+                logger.Keep = 1;
+                logger.Level = LogLevel.Information;
+                logger.Write(LogLevel.Information, null, "first", null);
+                logger.Close();
+                File.SetLastWriteTime("run 1.log", DateTime.Now.AddHours(-1));
+                logger.Write(LogLevel.Information, null, "second", null);
+                logger.Close();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
+            Assert.Equal(new[] { "run 2.log" }, Directory.GetFiles(Folder, "run*").Select(Path.GetFileName));
         }
     }
 }

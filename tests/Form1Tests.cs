@@ -88,11 +88,28 @@ namespace Mitano.Tests
         }
 
         [Fact]
+        public void TheRecentScriptsKeepTheNewestFiveAndTheRestOfTheMenu()
+        {
+            Mitano.Controls.AppStoreMRU mru = get<Mitano.Controls.AppStoreMRU>("appStoreMRU1");
+            ToolStripItemCollection menu = ((ToolStripMenuItem)get<ToolStripSeparator>("mruToolStripSeparator").OwnerItem).DropDownItems;
+            ToolStripItem[] before = menu.Cast<ToolStripItem>().ToArray();
+
+            foreach (string script in new[] { "a.dll", "b.dll", "c.dll", "d.dll", "e.dll", "f.dll" })
+                mru.AddFile(script);
+            Assert.Equal(new[] { "f.dll", "e.dll", "d.dll", "c.dll", "b.dll" }, mru.Files);
+            Assert.Equal(before.Length + 6, menu.Count);
+
+            foreach (string script in mru.Files.ToArray())
+                mru.RemoveFile(script);
+            Assert.Equal(before, menu.Cast<ToolStripItem>().ToArray());
+        }
+
+        [Fact]
         public void EntriesAreListedWithTheirMatchAndSavedToTheDebugFile()
         {
             Seed("google.xml", "<google><account email='alice@mail.example' password='a1'><feed url='http://www.google.com/calendar/feeds/default/private/full'>" +
-                "<entry id='e1' uid='u1' title='Planning'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><who email='alice@mail.example'/></entry>" +
-                "<entry id='e2' uid='u2' title='Review'><when startTime='" + At(5) + "' endTime='" + At(6) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
+                "<entry id='e1' uid='u1' title='Planning'><content>Q&amp;A &lt;late&gt;</content><when startTime='" + At(2) + "' endTime='" + At(3) + "'><reminder minutes='10' method='alert'/><reminder minutes='30' method='email'/></when><who email='alice@mail.example'/></entry>" +
+                "<entry id='e2' uid='u2' title='R&amp;D &lt;review&gt;'><when startTime='" + At(5) + "' endTime='" + At(6) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
                 "<account email='bob@mail.example' password='b1'/></google>");
             Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             app.Syncs.Add(sync);
@@ -109,7 +126,8 @@ namespace Mitano.Tests
             click("saveDebugFileToolStripMenuItem_Click");
             System.Xml.Linq.XElement debug = System.Xml.Linq.XElement.Load(app.Options.DebugFile);
             foreach (string side in new[] { "Cal1.Entries", "Cal2.Entries" })
-                Assert.Equal(new[] { "Planning", "Review" }, debug.Element(side).Element("ArrayOfCalendarItem").Elements().Select(e => (string)e.Attribute("Title")).OrderBy(t => t));
+                Assert.Equal(new[] { "Planning", "R&D <review>" }, debug.Element(side).Element("ArrayOfCalendarItem").Elements().Select(e => (string)e.Attribute("Title")).OrderBy(t => t));
+            Assert.Equal(2, debug.Element("Cal1.Entries").Descendants("Alert").Count());
         }
 
         [Fact]

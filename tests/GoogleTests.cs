@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Mitano.Common;
 using Mitano.Model;
 using Xunit;
 
@@ -51,6 +55,57 @@ namespace Mitano.Tests
             alice.Save(stats);
             Assert.Equal(1, stats.Errors);
             Assert.StartsWith("Reason: Execution of request failed: (404) Not Found, Item: ", stats.Messages[0]);
+            // The one message is kept in the saved stats.
+            StringWriter saved = new StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(UpdateStats)).Serialize(saved, stats);
+            Assert.Contains("Reason: Execution of request failed", saved.ToString());
+        }
+
+        static List<EventTime> times(params double[] Hours)
+        {
+            List<EventTime> result = new List<EventTime>();
+            foreach (double hours in Hours)
+            {
+                EventTime time = new EventTime(DateTime.Parse(At(hours)), DateTime.Parse(At(hours + 1)));
+                time.Alerts.Add(new Alert(10, 0, 0, AlertMethod.Alert));
+                result.Add(time);
+            }
+            return result;
+        }
+
+        [Fact]
+        public void SavedEntriesKeepTheirTimesOutsideThePeriodOneReminderEachAndTheRuleGiven()
+        {
+            Seed("google.xml", "<google><account email='alice@mail.example' password='a1'><feed url='" + Feed + "'>" +
+                "<entry id='e1' uid='u1' title='Course'><when startTime='" + At(2) + "' endTime='" + At(3) + "'/><when startTime='" + At(24 * 100) + "' endTime='" + At(24 * 100 + 1) + "'/>" + Owner + "</entry>" +
+                "</feed></account><account email='bob@mail.example' password='b1'/></google>");
+            CalendarGoogle alice = Google("alice@mail.example", "a1");
+            alice.GetEntries(new ItemOptions(true), 1, 2);
+            alice.Entries[0].Title = "Course B";
+            alice.Save(new UpdateStats());
+            Assert.Contains("startTime=\"" + At(24 * 100) + "\"", Stored("google.xml"));
+
+            // A batch with no entries read first goes to the calendar's own feed.
+            CalendarGoogle bob = Google("bob@mail.example", "b1");
+            bob.Connect();
+            CalendarItemGoogle gym = new CalendarItemGoogle { Title = "Gym" };
+            gym.SetEventTimes(times(4));
+            bob.AddItem(gym);
+            bob.Save(new UpdateStats());
+            Assert.Contains("title=\"Gym\"", Stored("google.xml"));
+
+            gym.SetEventTimes(times(6));
+            gym.Save();
+            Assert.Single(gym.Entry.Reminders);
+
+            gym.SetEventTimes(times(8, 32));
+            gym.RecurInfo = new RecurInfo(DateTime.Parse(At(8)), DateTime.Parse(At(9))) { Frequency = RecurFrequency.Daily };
+            gym.Save();
+            Assert.NotNull(gym.Entry.Recurrence);
+            gym.RecurInfo = null;
+            gym.Title = "Gym, once a day no more";
+            gym.Save();
+            Assert.Null(gym.Entry.Recurrence);
         }
 
         [Fact]
@@ -90,6 +145,40 @@ namespace Mitano.Tests
             Func<string, DateTime> start9 = date => new RecurInfoRFC2445("DTSTART;TZID=America/New_York:" + date + "T090000\r\nRRULE:FREQ=DAILY\r\n" + newYork).StartTime;
             Assert.Equal(new DateTime(2026, 1, 15, 14, 0, 0, DateTimeKind.Utc).ToLocalTime(), start9("20260115"));
             Assert.Equal(new DateTime(2026, 7, 15, 13, 0, 0, DateTimeKind.Utc).ToLocalTime(), start9("20260715"));
+
+            // An all-day start (a date alone) and the end of the series (UNTIL) are read.
+            RecurInfoRFC2445 allDay = new RecurInfoRFC2445("DTSTART;VALUE=DATE:20261215\r\nDTEND;VALUE=DATE:20261216\r\nRRULE:FREQ=WEEKLY;UNTIL=20270112T000000Z;BYDAY=TU\r\n");
+            Assert.Equal(new DateTime(2026, 12, 15), allDay.StartTime);
+            Assert.Equal(new DateTime(2027, 1, 12, 0, 0, 0, DateTimeKind.Utc).ToLocalTime(), allDay.EndDate);
+
+            // The first Tuesday, on the 3rd and then on the 7th of the next month, repeats monthly.
+            RecurInfoGuess guess = new RecurInfoGuess(new List<EventTime> { new EventTime(new DateTime(2026, 3, 3, 9, 0, 0), new DateTime(2026, 3, 3, 10, 0, 0)), new EventTime(new DateTime(2026, 4, 7, 9, 0, 0), new DateTime(2026, 4, 7, 10, 0, 0)) });
+            Assert.Equal(RecurFrequency.Monthly, guess.Frequency);
+            Assert.Contains("BYDAY=1TU;", guess.Value);
+        }
+
+        [Fact]
+        public void TheZoneTextHasTheSignOfItsOffsetAndADaylightPartOnlyWhereThereIsOne()
+        {
+            FieldInfo cache = typeof(TimeZoneInformation).GetField("iCal", BindingFlags.Static | BindingFlags.NonPublic);
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", "America/New_York");
+                cache.SetValue(null, null);
+                Assert.Contains("TZOFFSETFROM:-0400\r\nTZOFFSETTO:-0500\r\n", TimeZoneInformation.GetICalFormat("Mitano"));
+
+                Environment.SetEnvironmentVariable("TZ", "UTC");
+                cache.SetValue(null, null);
+                string utc = TimeZoneInformation.GetICalFormat("Mitano");
+                Assert.Contains("TZOFFSETTO:+0000\r\n", utc);
+                Assert.DoesNotContain("DAYLIGHT", utc);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                cache.SetValue(null, null);
+            }
         }
 
         [Fact]

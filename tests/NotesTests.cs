@@ -57,10 +57,13 @@ namespace Mitano.Tests
             Assert.Contains("valueString=\"Room 4\"", google);
             Assert.Contains("john.doe@acme.example", google);
             Assert.Contains(CalendarItem.SyncIdName, Stored("domino.xml"));
-            // Once the documents carry the owner item their alarm offset counts, and the alerts
-            // reach Google on the second run.
-            Assert.Equal("(Succeeded) 2 items updated", Run(sync));
-            Assert.Contains("<reminder minutes=\"10\"", Stored("google.xml"));
+            // The documents' alarm offset counts before they carry the sync items.
+            Assert.Contains("<reminder minutes=\"10\"", google);
+            Assert.Equal("(Succeeded) No changes required", Run(sync));
+
+            // A test of other settings leaves the database the calendar syncs with.
+            notes.AlwaysReconnect = false;
+            Assert.True(notes.TestConnectivity("Mail01/Acme", "Names.nsf", "id1"));
             Assert.Equal("(Succeeded) No changes required", Run(sync));
         }
 
@@ -74,7 +77,7 @@ namespace Mitano.Tests
             CalendarNotes8 notes = new CalendarNotes8 { Server = "Mail01/Acme", Account = "mail\\alice.nsf", Password = "id1", CalendarRepeats = CalendarRepeats.UseRDate };
             Sync sync = NewSync(notes, Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             Func<double, string> utc = h => DateTime.Parse(At(h)).ToUniversalTime().ToString("yyyyMMddTHHmmssZ");
-            string rdate = "RDATE:VALUE=PERIOD:" + string.Join(",", hours.Select(h => utc(h) + "/" + utc(h + 1)));
+            string rdate = "RDATE;VALUE=PERIOD:" + string.Join(",", hours.Select(h => utc(h) + "/" + utc(h + 1)));
 
             Assert.Equal("(Succeeded) 1 items added, 1 items updated", Run(sync));
             Assert.Contains(rdate, Stored("google.xml"));

@@ -64,6 +64,10 @@ namespace Mitano.Tests
             arm();
             Assert.True(raised.WaitOne(15000));
             Assert.Equal("Tea", Assert.Single(alert.Items).Title);
+
+            // Quick-add text with no words gives an empty title.
+            Event blank = new Event { QuickAddText = " , " };
+            Assert.Equal("", blank.Title);
         }
 
         XmlElement check(string Version)

@@ -32,6 +32,7 @@ namespace Mitano.Tests
         {
             CalendarWebDav webDav = new CalendarWebDav { Server = CalendarFolder };
             Assert.True(webDav.TestConnectivity(CalendarFolder, "ACME\\alice", "w1"));
+            Assert.True(new CalendarWebDav().TestConnectivity(CalendarFolder, "ACME\\alice", "w1"));
             WebException ex = Assert.Throws<WebException>(() => webDav.TestConnectivity(CalendarFolder, "ACME\\alice", "wrong"));
             Assert.Contains("401", ex.Message);
         }

@@ -181,8 +181,9 @@ namespace Mitano.Common
 		{
 			get
 			{
-				// The first read triggers a full Build, which reads the settings file from disk.
-				if (built == null) { AppStore.Build(); }
+				// The first read triggers a full Build, which reads the settings file from disk;
+				// Initialise alone leaves a store with no App.
+				if (built == null || built.App == null) { AppStore.Build(); }
 				return built.App;
 			}
 		}
@@ -198,7 +199,7 @@ namespace Mitano.Common
 		/// </example>
 		public static FormState FormStateLoad(Form Form)
 		{
-			if (built == null)
+			if (built == null || built.App == null)
 			{
 				Build();
 			}
@@ -226,7 +227,7 @@ namespace Mitano.Common
 
 		public static FormState GetFormState(Form Form, bool CreateIfNew)
 		{
-			if (built == null)
+			if (built == null || built.App == null)
 			{
 				Build();
 			}
@@ -266,6 +267,8 @@ namespace Mitano.Common
 
 		public static void Save(object Object, string Filename)
 		{
+			// A null object writes nothing, so the file is not opened.
+			if (Object == null) { return; }
 			Save(Object, new System.Xml.XmlTextWriter(Filename, System.Text.Encoding.ASCII));
 		}
 
@@ -348,7 +351,11 @@ namespace Mitano.Common
 			string[] subs = subKeys.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
 			foreach (string sub in subs)
 			{
-				result = result.CreateSubKey(sub);
+				RegistryKey next = result.CreateSubKey(sub);
+				// Each intermediate key is closed once the next level is open; the caller's key
+				// and the last one stay open.
+				if (result != key) { result.Close(); }
+				result = next;
 			}
 
 			return result;
@@ -585,7 +592,8 @@ namespace Mitano.Common
 
 		public FormState(Form Form) : this()
 		{
-			Name = Form.Name;
+			// An unnamed form is keyed by its type name, as FormStateLoad looks it up.
+			Name = string.IsNullOrEmpty(Form.Name) ? Form.GetType().ToString() : Form.Name;
 			WindowState = Form.WindowState;
 			Top = Form.Top;
 			Left = Form.Left;
@@ -594,7 +602,7 @@ namespace Mitano.Common
 			isNew = true;
 		}
 
-		public FormState(string Name, FormWindowState WindowState, int Top, int Left, int Width, int Height)
+		public FormState(string Name, FormWindowState WindowState, int Top, int Left, int Width, int Height) : this()
 		{
 			this.Name = Name;
 			this.WindowState = WindowState;

@@ -134,7 +134,7 @@ namespace Mitano.Common
             string[] days = new string[] { "SU", "MO", "TU", "WE", "TH", "FR", "SA" };
 
             // Offset example: a combined bias of -60 gives +01 and 00, written "+0100". A bias of
-            // -330 gives +05 and 30, written "+0530".
+            // -330 gives +05 and 30, written "+0530", and a bias of 300 gives "-0500".
             int bias = tz.Bias + tz.StandardBias;
             int signbias1 = -bias / 60;
             int bias1 = Math.Abs(bias) % 60;
@@ -142,6 +142,10 @@ namespace Mitano.Common
             bias = tz.Bias + tz.DaylightBias;
             int signbias2 = -bias / 60;
             int bias2 = Math.Abs(bias) % 60;
+
+            // A zone without daylight saving time has no change date (month 0): it gets a STANDARD
+            // block alone, in force from the first of January.
+            bool daylight = tz.StandardDate.Month != 0;
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendFormat("BEGIN:VTIMEZONE\r\n");
@@ -151,23 +155,27 @@ namespace Mitano.Common
             sb.AppendFormat("BEGIN:STANDARD\r\n");
             // The STANDARD block goes from the daylight offset to the standard offset; the
             // DAYLIGHT block below does the reverse.
-            sb.AppendFormat("TZOFFSETFROM:{0:+00}{1:00}\r\n", signbias2, bias2);
-            sb.AppendFormat("TZOFFSETTO:{0:+00}{1:00}\r\n", signbias1, bias1);
+            sb.AppendFormat("TZOFFSETFROM:{0:+00;-00}{1:00}\r\n", signbias2, bias2);
+            sb.AppendFormat("TZOFFSETTO:{0:+00;-00}{1:00}\r\n", signbias1, bias1);
             sb.AppendFormat("TZNAME:{0}\r\n", tz.StandardName);
-            sb.AppendFormat("DTSTART:{0:0000}{1:00}{2:00}T{3:00}{4:00}00\r\n", year, tz.StandardDate.Month, actualDay(tz.StandardDate, year), tz.StandardDate.Hour, tz.StandardDate.Minute);
+            sb.AppendFormat("DTSTART:{0:0000}{1:00}{2:00}T{3:00}{4:00}00\r\n", year, daylight ? tz.StandardDate.Month : 1, daylight ? actualDay(tz.StandardDate, year) : 1, tz.StandardDate.Hour, tz.StandardDate.Minute);
             // Day is used as a week-of-month number here, e.g. month 10, Day 5, Sunday gives
             // "BYMONTH=10;BYDAY=5SU".
-            sb.AppendFormat("RRULE:FREQ=YEARLY;BYMONTH={0};BYDAY={1}{2}\r\n", tz.StandardDate.Month, tz.StandardDate.Day, days[tz.StandardDate.DayOfWeek]);
+            if (daylight)
+                sb.AppendFormat("RRULE:FREQ=YEARLY;BYMONTH={0};BYDAY={1}{2}\r\n", tz.StandardDate.Month, tz.StandardDate.Day, days[tz.StandardDate.DayOfWeek]);
             sb.AppendFormat("END:STANDARD\r\n");
 
             // This is the Daylight settings
-            sb.AppendFormat("BEGIN:DAYLIGHT\r\n");
-            sb.AppendFormat("TZOFFSETFROM:{0:+00}{1:00}\r\n", signbias1, bias1);
-            sb.AppendFormat("TZOFFSETTO:{0:+00}{1:00}\r\n", signbias2, bias2);
-            sb.AppendFormat("TZNAME:{0}\r\n", tz.StandardName); // Bug in .NET - same name as STANDARD
-            sb.AppendFormat("DTSTART:{0:0000}{1:00}{2:00}T{3:00}{4:00}00\r\n", year, tz.DaylightDate.Month, actualDay(tz.DaylightDate, year), tz.DaylightDate.Hour, tz.DaylightDate.Minute);
-            sb.AppendFormat("RRULE:FREQ=YEARLY;BYMONTH={0};BYDAY={1}{2}\r\n", tz.DaylightDate.Month, tz.DaylightDate.Day, days[tz.DaylightDate.DayOfWeek]);
-            sb.AppendFormat("END:DAYLIGHT\r\n");
+            if (daylight)
+                {
+                sb.AppendFormat("BEGIN:DAYLIGHT\r\n");
+                sb.AppendFormat("TZOFFSETFROM:{0:+00;-00}{1:00}\r\n", signbias1, bias1);
+                sb.AppendFormat("TZOFFSETTO:{0:+00;-00}{1:00}\r\n", signbias2, bias2);
+                sb.AppendFormat("TZNAME:{0}\r\n", tz.StandardName); // Bug in .NET - same name as STANDARD
+                sb.AppendFormat("DTSTART:{0:0000}{1:00}{2:00}T{3:00}{4:00}00\r\n", year, tz.DaylightDate.Month, actualDay(tz.DaylightDate, year), tz.DaylightDate.Hour, tz.DaylightDate.Minute);
+                sb.AppendFormat("RRULE:FREQ=YEARLY;BYMONTH={0};BYDAY={1}{2}\r\n", tz.DaylightDate.Month, tz.DaylightDate.Day, days[tz.DaylightDate.DayOfWeek]);
+                sb.AppendFormat("END:DAYLIGHT\r\n");
+                }
 
             sb.AppendFormat("END:VTIMEZONE\r\n");
             iCal = sb.ToString();
@@ -230,9 +238,12 @@ namespace Mitano.Common
 
         public bool Validate(object sender, System.Windows.Forms.Control Control)
             {
-            // Shows the message only on failure. A passing value does not clear an earlier error.
+            // Shows the message on failure; a passing value clears an earlier error.
             if (IsValid(sender))
+                {
+                errorProvider.SetError(Control, "");
                 return true;
+                }
 
             ShowMessage(Control);
             return false;
@@ -280,8 +291,10 @@ namespace Mitano.Common
             // Null is treated as an empty string. A value that is not a string throws on the cast.
             string s = null ==  value ? "" : (string)value;
 
-            // Only MaxLength is tested here.
             if (MaxLength.HasValue && s.Length > MaxLength.GetValueOrDefault() && MaxLength.HasValue)
+                return false;
+            // An optional value may be left empty, as the message says.
+            if (MinLength.HasValue && s.Length < MinLength.GetValueOrDefault() && (s.Length > 0 || !Optional))
                 return false;
 
             return true;

@@ -169,10 +169,10 @@ namespace Mitano.Common
             types.Clear();
             for (int i = 0; i < v.Length; i++)
             {
-                // Type.GetType gives null for a name it cannot resolve, and that null is still
-                // added.
+                // Type.GetType gives null for a name it cannot resolve, and that name is left out.
                 Type t=System.Type.GetType(v[i]);
-                types.Add(t);
+                if (t != null)
+                    types.Add(t);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Mitano.Common
             if (excludeTypes.Count > 0)
             {
                 foreach (System.Type st in excludeTypes)
-                    if (Object.GetType().IsSubclassOf(st))
+                    if (Object.GetType() == st || Object.GetType().IsSubclassOf(st))
                         return true;
             }
             if (excludeMethods.Length > 0 && ignoreMethod(MethodName))
@@ -192,7 +192,7 @@ namespace Mitano.Common
             if(includeTypes.Count > 0)
             {
                 foreach (System.Type st in includeTypes)
-                    if (Object.GetType().IsSubclassOf(st))
+                    if (Object.GetType() == st || Object.GetType().IsSubclassOf(st))
                         return false;
                 return true;
             }

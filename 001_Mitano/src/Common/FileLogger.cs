@@ -32,7 +32,7 @@ namespace Mitano.Common
         public FileLoggerRollover Rollover { get; set; }
 
         /// <summary>Determines whether the logger should append or overwrite the log file.</summary>
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [XmlAttribute]
         public bool Append { get; set; }
 
@@ -44,8 +44,8 @@ namespace Mitano.Common
         /// <summary>Constructs a file logger with a filename set in config.</summary>
         public FileLogger()
         {
-            // Append defaults to true here even though the DefaultValue attribute says false, so
-            // the serializer omits a false value and it reads back as true.
+            // Append defaults to true, as the DefaultValue attribute says, so a false value is
+            // written and read back.
             Append = true;
             Keep = 0;
             DateFormat = "yyyy-MM-dd";
@@ -111,15 +111,16 @@ namespace Mitano.Common
         private int nextNumber()
         {
             // For execution rollovers, fetch first available unused number.
-            int j = LogFile.IndexOf("{0}");
+            int j = Path.GetFileName(pattern()).IndexOf("{0}");
             int n = 0;
             foreach (string file in matchingFiles())
             {
-                int i = file.LastIndexOf('.');
+                string name = Path.GetFileName(file);
+                int i = name.LastIndexOf('.');
                 int m = 0;
                 // File names that don't parse give 0, so a run number is always at least 1, e.g.
                 // "run 3.log" and "run 7.log" give 8.
-                int.TryParse(file.Substring(j, i - j), out m);
+                int.TryParse(name.Substring(j, (i < j ? name.Length : i) - j), out m);
                 if (m > n)
                     n = m;
             }
@@ -130,11 +131,20 @@ namespace Mitano.Common
         {
             // Return all files matching the extended wildcard pattern.
             int j = LogFile.IndexOf("{0}");
-            string d = Path.GetDirectoryName(LogFile);
-            string f = Path.GetFileName(LogFile.Replace("{0}", "*"));
-            // Matching uses LogFile with "{0}" turned into "*", so a LogFile without "{0}" matches
-            // only itself.
+            string d = Path.GetDirectoryName(Path.GetFullPath(pattern()));
+            string f = Path.GetFileName(pattern().Replace("{0}", "*"));
+            // Matching uses the name getFilename fills in, with "{0}" turned into "*"; a bare file
+            // name is looked for in the current folder.
             return Directory.GetFiles(d, f);
+        }
+
+        /// <summary>LogFile with the "{0}" that getFilename inserts where it has none.</summary>
+        private string pattern()
+        {
+            int i = LogFile.LastIndexOf('.');
+            if (Rollover == FileLoggerRollover.None || LogFile.IndexOf("{0}") >= 0)
+                return LogFile;
+            return i < 0 ? LogFile + " {0}" : LogFile.Substring(0, i) + " {0}" + LogFile.Substring(i);
         }
 
         /// <summary>Opens the log file.</summary>
@@ -170,17 +180,15 @@ namespace Mitano.Common
                 if (files.Length <= Keep)
                     return;
 
-                // Files are keyed by last write time, so two files with the same time make Add
-                // throw.
-                SortedDictionary<DateTime, string> sorted = new SortedDictionary<DateTime, string>();
-                foreach (string file in files)
-                    sorted.Add(new FileInfo(file).LastWriteTime, file);
+                // Files are sorted by last write time; two files may share a time.
+                DateTime[] times = Array.ConvertAll(files, file => new FileInfo(file).LastWriteTime);
+                Array.Sort(times, files);
 
                 // Deletes the oldest files until Keep remain, e.g. 12 files with Keep 10 removes
                 // the 2 oldest.
                 int deletecount = files.Length - Keep;
                 int n = 0;
-                foreach (string file in sorted.Values)
+                foreach (string file in files)
                 {
                     if (n >= deletecount)
                         break;
@@ -193,12 +201,12 @@ namespace Mitano.Common
 
         public override void Close()
         {
-            if (log == null)
-                return;
             // Shares the lock with writefile, so a write in progress finishes before the stream
-            // closes.
+            // closes, and a second Close finds it already gone.
             lock (lockLog)
             {
+                if (log == null)
+                    return;
                 // Close log
                 log.Flush();
                 log.Close();
@@ -298,9 +306,10 @@ namespace Mitano.Common
             foreach (StackFrame sf in st.GetFrames())
             {
                 string filename = Path.GetFileName(sf.GetFileName());
-                // Skips frames from logger.cs, then reports the first frame that has a source
-                // file, which needs debug symbols; with none it returns empty.
-                if (filename != null && !filename.Equals("logger.cs", StringComparison.InvariantCultureIgnoreCase))
+                // Skips frames from the logging files (Logger.cs, Loggers.cs, FileLogger.cs, ...),
+                // then reports the first frame that has a source file, which needs debug symbols;
+                // with none it returns empty.
+                if (filename != null && filename.IndexOf("logger", StringComparison.InvariantCultureIgnoreCase) < 0)
                 {
                     return string.Format("{0}[{1}]:{2}.{3}:",
                         filename, sf.GetFileLineNumber(), sf.GetMethod().DeclaringType.ToString(), sf.GetMethod().Name

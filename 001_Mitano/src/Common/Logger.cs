@@ -96,6 +96,7 @@ namespace Mitano.Common
     {
         static private int suspendCount = 0;
         static private object suspendLock = new object();
+        static private object loadLock = new object();
 
         private static Loggers loggers;
 
@@ -105,23 +106,26 @@ namespace Mitano.Common
         /// </summary>
         public static Loggers GetLoggers()
         {
-            // The configuration is loaded once, on first use; later calls return the same instance
-            // until Load replaces it.
-            if (loggers == null)
+            // The configuration is loaded once, on first use, under a lock so two threads arriving
+            // together share it; later calls return the same instance until Load replaces it.
+            lock (loadLock)
             {
-                // Loggers.xml is looked for beside the calling assembly, so which folder is read
-                // depends on who calls first.
-                string Loggersconfig = System.IO.Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\Loggers.xml";
-                if (System.IO.File.Exists(Loggersconfig))
-                    Load(Loggersconfig);
-                else
-                    loggers = new Loggers();
+                if (loggers == null)
+                {
+                    // Loggers.xml is looked for beside the calling assembly, so which folder is read
+                    // depends on who calls first.
+                    string Loggersconfig = System.IO.Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\Loggers.xml";
+                    if (System.IO.File.Exists(Loggersconfig))
+                        Load(Loggersconfig);
+                    else
+                        loggers = new Loggers();
 
-                // Hooked only when loggers is first created, so the exit handler is added once per
-                // load from null.
-                AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
+                    // Hooked only when loggers is first created, so the exit handler is added once per
+                    // load from null.
+                    AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
+                }
+                return loggers;
             }
-            return loggers;
         }
 
         // Close logs at exit

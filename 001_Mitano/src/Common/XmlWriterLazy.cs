@@ -114,19 +114,19 @@ namespace Mitano.Common
             if (String.IsNullOrEmpty(text))
                 return;
 
-            // Inside an attribute the text is written raw apart from double quotes becoming
-            // single, so the value cannot end the attribute early.
+            // Inside an attribute "&" and "<" are escaped and double quotes become single, so the
+            // value cannot end the attribute early.
             if (writeState == WriteState.Attribute)
             {
-                sb.AppendFormat("{0}", text.Replace("\"", "'"));
+                sb.AppendFormat("{0}", text.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "'"));
                 return;
             }
 
             node n = nodes.Peek();
             n.hasContent = true;
-            // Only "<" is escaped; each newline is replaced by a newline plus the text's indent so
-            // multiline text stays aligned.
-            sb.AppendFormat("{0}{1}{2}", n.closed ? "" : ">", indents(n, 2), text.Replace("<", "&lt;").Replace("\n",indents(n,2)));
+            // "&" and "<" are escaped; each newline is replaced by a newline plus the text's indent
+            // so multiline text stays aligned.
+            sb.AppendFormat("{0}{1}{2}", n.closed ? "" : ">", indents(n, 2), text.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\n",indents(n,2)));
             n.closed = true;
         }
 
@@ -134,9 +134,10 @@ namespace Mitano.Common
         {
             node n = nodes.Peek();
             n.hasContent = true;
-            // Unlike WriteString this does not check n.closed, so a CDATA written as the first
-            // content of an element is not preceded by ">".
-            sb.AppendFormat("{0}<![CDATA[{1}]]>", indents(n, 2), text);
+            // As in WriteString, a CDATA written as the first content of an element closes its
+            // start tag first.
+            sb.AppendFormat("{0}{1}<![CDATA[{2}]]>", n.closed ? "" : ">", indents(n, 2), text);
+            n.closed = true;
         }
 
         public override void Close()

@@ -50,7 +50,8 @@ namespace Mitano.Controls
 
             foreach (AppStoreControl control in Controls)
             {
-                loadControlState(state, control.Control);    //if there is a null control reference an exception may be thrown
+                if (control.Control != null) // as on closing, an entry with no control is skipped
+                    loadControlState(state, control.Control);
             }
         }
 
@@ -255,7 +256,7 @@ namespace Mitano.Controls
         {
             if (destinationType == typeof(System.ComponentModel.Design.Serialization.InstanceDescriptor))
             {
-                var ci = typeof(Control).GetType().
+                var ci = typeof(AppStoreControl).
                     GetConstructor(System.Type.EmptyTypes);
                 return new System.ComponentModel.Design.Serialization.
                     InstanceDescriptor(ci, null, false);

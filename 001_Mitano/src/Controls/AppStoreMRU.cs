@@ -109,24 +109,28 @@ namespace Mitano.Controls
             // order.
             int at = Files.IndexOf(Name);
 
+            // Without a destination there is no handler, and only Files is kept.
             if (at < 0)
                 {
                 Files.Insert(0, Name);
-                handler.AddFile(Name);
+                if (handler != null) handler.AddFile(Name);
                 }
             else
                 {
                 Files.RemoveAt(at);
                 Files.Insert(0, Name);
-                handler.MoveToTop(at);
+                if (handler != null) handler.MoveToTop(at);
                 }
 
             if (this.Files.Count > this.recentFilesMax)
                 {
-                // Deletes from the highest index down, so the lower indexes stay valid while it
-                // runs.
-                for (int i = Files.Count - 1; i > recentFilesMax; --i)
-                    handler.Delete(i);
+                // Deletes from the highest index down to RecentFilesMax, so the lower indexes stay
+                // valid while it runs and RecentFilesMax files remain.
+                for (int i = Files.Count - 1; i >= recentFilesMax; --i)
+                    {
+                    Files.RemoveAt(i);
+                    if (handler != null) handler.Delete(i);
+                    }
                 }
 
             return Name;
@@ -142,7 +146,7 @@ namespace Mitano.Controls
             // Files is updated before the handler runs, because the separator handler checks
             // Files.Count to see whether the last entry has gone.
             Files.RemoveAt(remove);
-            handler.Delete(remove);
+            if (handler != null) handler.Delete(remove);
             }
 
         private void buildRecentFiles()
@@ -257,7 +261,7 @@ namespace Mitano.Controls
                 {
                 string filename = files[i];
                 Files.Insert(0, filename);
-                handler.AddFile(filename);
+                if (handler != null) handler.AddFile(filename);
                 }
             }
 
@@ -369,8 +373,8 @@ namespace Mitano.Controls
                 {
                 destination.Visible = false;            // Hide the separator
                 // Removing the last file clears hasSome, so the next AddFile adds a new closing
-                // separator.
-                owner.DropDownItems.RemoveAt(sepAt + 1);// Remove the join separator
+                // separator, which now sits straight after this one.
+                owner.DropDownItems.RemoveAt(sepAt);// Remove the join separator
                 hasSome = false;
                 }
             }

@@ -232,8 +232,9 @@ namespace Mitano.Controls
             this.TopMost = true;
 
             // Stacking starts at the bottom of the primary screen's working area and moves above
-            // every window already showing.
-            startTop = Screen.PrimaryScreen.WorkingArea.Height;
+            // every window already showing. A window shown again leaves its old place first.
+            startTop = Screen.PrimaryScreen.WorkingArea.Bottom;
+            showing.Remove(this);
 
             foreach (FormNotify n in showing)
             {
@@ -275,7 +276,7 @@ namespace Mitano.Controls
             timer.Interval = 10;
             timer.Tick += new EventHandler(timer_Tick0);
 
-            this.Left = Screen.PrimaryScreen.WorkingArea.Width - this.Width;
+            this.Left = Screen.PrimaryScreen.WorkingArea.Right - this.Width;
             // Left is set so the right edge meets the working area's right edge. WndProc keeps the
             // height at 0 as the animation starts; where no WM_WINDOWPOSCHANGING comes (Mono on X11)
             // the window starts just tall enough for its controls, its lower part below the working
@@ -448,8 +449,10 @@ namespace Mitano.Controls
         /// <param name="e"></param>
         private void pictureBox1_Click(object sender, EventArgs e)
         {
-            // The flag stops the timer and image handlers from acting while the window closes.
+            // The flag stops the image handlers from acting while the window closes, and the
+            // timer, which may still be opening or waiting, is released.
             closing = true;
+            timer.Dispose();
             Close();
         }
 

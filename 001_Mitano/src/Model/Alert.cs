@@ -54,9 +54,8 @@ namespace  Mitano.Model
 
         public override int GetHashCode()
         {
-            // The hash is per instance, so equal Alerts can hash differently and hashed
-            // collections will not treat them as duplicates.
-            return base.GetHashCode();
+            // The hash comes from the compared fields, so equal Alerts hash alike.
+            return Minutes ^ (Hours << 8) ^ (Days << 16) ^ ((int)Method << 24);
         }
     }
 }

@@ -198,7 +198,7 @@ namespace Mitano.Model
                 log.Write(LogLevel.Information, "Nothing to do");
                 return Stats;
             }
-            EventFeed returnFeed = (EventFeed)service.Batch(batchFeed, new Uri(originalFeed.Batch));
+            EventFeed returnFeed = (EventFeed)service.Batch(batchFeed, new Uri(batchFeed.Batch));
 
             foreach (EventEntry entry in returnFeed.Entries)
             {

@@ -280,7 +280,7 @@ namespace Mitano.Model
 			CalendarItem ci = obj as CalendarItem;
 			// Fields are compared in a fixed order and only the first difference is reported; the
 			// title comparison ignores case, but the location comparison does not.
-			if (!Title.Equals(ci.Title, StringComparison.InvariantCultureIgnoreCase)) return ItemDifference.Title;
+			if (!string.Equals(Title, ci.Title, StringComparison.InvariantCultureIgnoreCase)) return ItemDifference.Title;
 			if (Status != ci.Status) return ItemDifference.Status;
 			if (Location != ci.Location) return ItemDifference.Location;
 			// Counts are checked before the element loops, so the index loops below never run past
@@ -346,7 +346,7 @@ namespace Mitano.Model
 		}
 		private static string getDiffValue(object obj, ItemDifference diff)
 		{
-			if (!(obj is CalendarItem)) return obj.GetType().ToString();
+			if (!(obj is CalendarItem)) return obj == null ? "null" : obj.GetType().ToString();
 			CalendarItem ci = (CalendarItem) obj;
 				
 			switch (diff)
@@ -366,10 +366,9 @@ namespace Mitano.Model
 		public override bool Equals(object obj) { return Equals(obj, 0); }
 
 		/// <summary>
-		/// The hash comes from the object reference and not from the compared fields, so equal
-		/// items can hash differently.
+		/// The hash comes from the title, compared ignoring case, so equal items hash alike.
 		/// </summary>
-		public override int GetHashCode() { return base.GetHashCode(); }
+		public override int GetHashCode() { return (Title ?? "").ToUpperInvariant().GetHashCode(); }
 		#endregion
 
 		#region Time methods

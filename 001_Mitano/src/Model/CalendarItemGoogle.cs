@@ -13,6 +13,8 @@ namespace Mitano.Model {
         private static Loggers log = LogManager.GetLoggers();
 
         private ItemOptions options;
+        private DateTime periodFrom = DateTime.MinValue, periodTo = DateTime.MaxValue;
+        private RecurInfo readRecurInfo;
 
         #region Accessors
         [Browsable(false)]
@@ -32,7 +34,10 @@ namespace Mitano.Model {
             this.entry = Entry;
             this.IsInserting = false;
             this.options = Options;
+            this.periodFrom = PeriodFrom;
+            this.periodTo = PeriodTo;
             this.getProperties(PeriodFrom, PeriodTo);
+            this.readRecurInfo = this.RecurInfo;
             this.isLoading = false;
         }
         #endregion Constructors
@@ -60,7 +65,8 @@ namespace Mitano.Model {
 
             if (this.Id != Guid.Empty)
                 this.setProperty(CalendarItem.SyncIdName, this.Id.ToString());
-            if (this.IsOwner)
+            // An owner flag written before is overwritten when the item is no longer owned.
+            if (this.IsOwner || this.getExtensionProperty(this.Entry, CalendarItem.SyncIsOwnerName) != null)
                 this.setProperty(CalendarItem.SyncIsOwnerName, this.IsOwner.ToString());
 
             log.Write();
@@ -85,9 +91,14 @@ namespace Mitano.Model {
 
             log.Write();
             // Times, reminders and recurrence are rebuilt only when any start or end differs by
-            // position. Each reminder is added to both its time and the entry-wide list.
-            if (anyTimeChanged(this.Entry.Times, this.EventTimes)) {
-                this.Entry.Times.Clear();
+            // position, or the rule is not the one the entry holds. Times outside the period
+            // the entry was read for are kept. Each reminder is added to both its time and the
+            // entry-wide list, which is cleared first.
+            if (anyTimeChanged(this.Entry.Times, this.EventTimes) || recurrenceChanged()) {
+                for (int t = this.Entry.Times.Count - 1; t >= 0; t--)
+                    if (this.Entry.Times[t].StartTime >= periodFrom && this.Entry.Times[t].StartTime <= periodTo)
+                        this.Entry.Times.RemoveAt(t);
+                this.Entry.Reminders.Clear();
                 foreach (EventTime eventTime in this.EventTimes) {
                     When time = new When();
                     time.StartTime = eventTime.StartTime;
@@ -109,6 +120,9 @@ namespace Mitano.Model {
                     rr.Value = this.RecurInfo.Value;
                     this.Entry.Recurrence = rr;
                 }
+                else if (this.RecurInfo == null)
+                    this.Entry.Recurrence = null;
+                this.readRecurInfo = this.RecurInfo;
             }
 
             log.Write();
@@ -159,6 +173,14 @@ namespace Mitano.Model {
                 return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// True when the item's rule is no longer the one read from or last saved to the entry:
+        /// another rule, or none.
+        /// </summary>
+        private bool recurrenceChanged() {
+            return this.RecurInfo != this.readRecurInfo;
         }
 
         private bool anyInviteeChanged(ExtensionCollection<Who> participants, List<Invitee> invitees) {

@@ -81,7 +81,7 @@ namespace Mitano.Model
             status = noticeType == "C" ? ItemStatus.Cancelled : ItemStatus.Confirmed;
 
             int alarmOffset = 1;
-            if (item != null)
+            if (Entry.GetFirstItem("$AlarmOffset") != null)
                 Int32.TryParse(text("$AlarmOffset"), out alarmOffset);
             SetEventTimes(getDates("StartDateTime", PeriodFrom, PeriodTo), getDates("EndDateTime", PeriodFrom, PeriodTo), -alarmOffset);
             if (EventTimes.Count > 1 && calendar.CalendarRepeats == CalendarRepeats.UseRDate)

@@ -121,11 +121,10 @@ namespace Mitano.Model {
                 this.location = this.getTextProperty("Location");
             Int32.TryParse(this.getTextProperty("SequenceNum"), out this.sequenceNum);
             this.status = this.noticeTypeToStatus(this.getTextProperty("NoticeType"));
-            // The default offset of 1 is used when the sync owner item is absent or $AlarmOffset
-            // does not parse. TryParse writes 0 into alarmOffset on failure, so a present but
-            // unparsable value gives 0, not 1.
+            // The default offset of 1 is used when $AlarmOffset is absent. TryParse writes 0 into
+            // alarmOffset on failure, so a present but unparsable value gives 0, not 1.
             int alarmOffset = 1;
-            if (item != null)
+            if (this.Entry.GetFirstItem("$AlarmOffset") != null)
                 Int32.TryParse(this.getTextProperty("$AlarmOffset"), out alarmOffset);
             log.Write(LogLevel.Information, "Getting Dates");
             // The offset is negated before it is passed on, so a stored 15 becomes -15.

@@ -83,6 +83,7 @@ namespace Mitano.Model
             {
                 n.AlwaysReconnect = AlwaysReconnect;
                 n.ProcessInbox = ProcessInbox;
+                n.IncludePendingNotices = IncludePendingNotices;
                 n.CalendarRepeats = this.CalendarRepeats;
             }
 
@@ -143,10 +144,9 @@ namespace Mitano.Model
                 Domino11.NotesSession s = new Domino11.NotesSessionClass();
                 s.Initialize(Password);
 
-                // This overwrites the db field with the test database even though a separate
-                // session is used.
-                db = s.GetDatabase(Server, Account, false);
-                if (db == null)
+                // The test database is kept apart from the one the calendar syncs with.
+                Domino11.NotesDatabase testDb = s.GetDatabase(Server, Account, false);
+                if (testDb == null)
                     throw new Exception("Couldn't create Database object.");
 
                 return true;
@@ -202,7 +202,8 @@ namespace Mitano.Model
             DateTime periodTo = getPeriod(SyncForward);
 
             // The selection formula picks documents with a CalendarDateTime value within today
-            // minus SyncBack days to today plus SyncForward days, counted on the server.
+            // minus SyncBack months to today plus SyncForward months, the period getPeriod gives,
+            // counted on the server.
             processCalendar(periodFrom, periodTo, nodeName, string.Format(@"SELECT (@IsAvailable(CalendarDateTime) & (@Explode(CalendarDateTime) *= @Explode(@TextToTime(@Text(@Adjust(@Today;0;-{0};0;0;0;0)) + ""-"" + @Text(@Adjust(@Today;0;{1};0;0;0;0))))))", SyncBack, SyncForward));
 
             if (ProcessInbox)

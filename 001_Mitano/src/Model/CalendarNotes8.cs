@@ -62,6 +62,7 @@ namespace Mitano.Model
 			{
 				c.AlwaysReconnect = AlwaysReconnect;
 				c.ProcessInbox = ProcessInbox;
+				c.IncludePendingNotices = IncludePendingNotices;
 				c.CalendarRepeats = this.CalendarRepeats;
 			}
 			return result;
@@ -121,9 +122,10 @@ namespace Mitano.Model
 			{
 				NotesSessionClass s = new NotesSessionClass();
 				s.Initialize(Password);
-				db = s.GetDatabase(Server, Account, false);
+				// The test database is kept apart from the one the calendar syncs with.
+				NotesDatabase testDb = s.GetDatabase(Server, Account, false);
 
-				if (db == null)
+				if (testDb == null)
 					throw new Exception("Couldn't create Database object.");
 				return true;
 			}
@@ -165,8 +167,8 @@ namespace Mitano.Model
 			DateTime periodTo = getPeriod(SyncForward);
 
 			// The Notes formula keeps documents whose CalendarDateTime values fall within today
-			// minus SyncBack to today plus SyncForward days, e.g. 7 and 30 give a window from a
-			// week ago to a month ahead.
+			// minus SyncBack to today plus SyncForward months, the period getPeriod gives, e.g. 1
+			// and 2 give a window from a month ago to two months ahead.
 			viewText = string.Format(@"SELECT (@IsAvailable(CalendarDateTime) & (@Explode(CalendarDateTime) *= @Explode(@TextToTime(@Text(@Adjust(@Today;0;-{0};0;0;0;0)) + ""-"" + @Text(@Adjust(@Today;0;{1};0;0;0;0))))))", SyncBack, SyncForward);
 			processCalendar(periodFrom, periodTo, viewName, viewText);
 

@@ -21,7 +21,7 @@ namespace Mitano.Model {
         }
 
         public override bool TestConnectivity(string Server, string Account, string Password) {
-            getCalendarFolder(Account, Password);
+            getCalendarFolder(Server, Account, Password);
             return true;
         }
 
@@ -33,7 +33,7 @@ namespace Mitano.Model {
 
             try {
                 // Connect to service
-                getCalendarFolder(Account, PasswordText);
+                getCalendarFolder(Server, Account, PasswordText);
                 Connected = true;
             } catch (Exception ex) {
                 log.Write(LogLevel.Error, ex);
@@ -60,14 +60,14 @@ namespace Mitano.Model {
             throw new NotImplementedException();
         }
 
-        private void getCalendarFolder(string account, string password) {
+        private void getCalendarFolder(string server, string account, string password) {
             NetworkCredential credentials = getCredentials(account, password);
 
             WebProxy newWebProxy = new WebProxy();
             newWebProxy.Address = new Uri("http://rpc.proxyhost.example");
             newWebProxy.Credentials = credentials;
 
-            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(Server);
+            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(server);
             string doc = "<?xml version='1.0' encoding='utf-8'?>" +
             "<a:propfind xmlns:a='DAV:'>" +
             "<a:prop xmlns:m='urn:schemas:httpmail:'>" +

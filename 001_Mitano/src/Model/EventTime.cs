@@ -20,10 +20,9 @@ namespace Mitano.Model
         public DateTime EndTime { get; set; }
 
         /// <summary>
-        /// The list itself is never written as XML; ShouldSerializeAlerts returns true only for two
-        /// or more alerts.
+        /// The list is written as XML only for two or more alerts, as ShouldSerializeAlerts says;
+        /// a single alert is written as the flat attributes below.
         /// </summary>
-        [XmlIgnore]
         public List<Alert> Alerts { get; set; }
 
         /// <summary>
@@ -167,9 +166,12 @@ namespace Mitano.Model
             return true;
             }
 
+        /// <summary>
+        /// From the two times, which plain Equals compares, so equal times hash alike.
+        /// </summary>
         public override int GetHashCode()
             {
-            return base.GetHashCode();
+            return StartTime.GetHashCode() ^ EndTime.GetHashCode();
             }
         #endregion
 

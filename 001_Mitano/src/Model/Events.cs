@@ -42,7 +42,7 @@ namespace Mitano.Model
 
             //cancel current
             if (timer != null)
-                timer.Change(-1, -1);
+                timer.Dispose();
 
             nextAlert = DateTime.MaxValue;
 
@@ -109,13 +109,13 @@ namespace Mitano.Model
         /// <summary>
         /// Title keeps all words but the last two, and always at least the first word; splitting on
         /// space, comma and semicolon drops empty entries. Example: "Lunch with team 12 30" gives
-        /// "Lunch with team".
+        /// "Lunch with team", and a text with no words gives an empty title.
         /// </summary>
         public void QuickAdd(string Text)
         {
             string[] words = Text.Split(new char[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             StartTime = DateTime.Now;
-            int maxwords = Math.Max(1, (words.Length - 2));
+            int maxwords = Math.Min(words.Length, Math.Max(1, (words.Length - 2)));
             Title = string.Join(" ", words, 0, maxwords);
         }
 
@@ -125,6 +125,8 @@ namespace Mitano.Model
             result.Enabled = Enabled;
             result.Title = Title;
             result.StartTime = StartTime;
+            result.AlertMinutes = AlertMinutes;
+            result.NotifyWindowDuration = NotifyWindowDuration;
             return result;
         }
     }

@@ -48,12 +48,12 @@ namespace Mitano.Model
         }
 
         /// <summary>
-        /// The hash comes from object identity, not from Email or Status. Two invitees that are
-        /// Equal can land in different buckets of a hashed collection.
+        /// The hash comes from the Email, ignoring case, since an Unknown status matches any, so
+        /// two invitees that are Equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Email == null ? 0 : Email.ToUpperInvariant().GetHashCode();
         }
 
         public override string ToString()

@@ -46,6 +46,7 @@ namespace Mitano.Model
             options.UseManualEvents = UseManualEvents;
             options.HourFrom = HourFrom;
             options.HourTo = HourTo;
+            options.SyncInterval = SyncInterval;
 
             return options;
         }

@@ -146,16 +146,18 @@ namespace Mitano.Model {
 		public static Recurrence GetRecurrence(RecurInfo RecurInfo) {
 			Recurrence r = null;
 
-			// Any other frequency leaves r null, and null is returned.
+			// Any other frequency leaves r null, and null is returned. An end date clears the
+			// number of occurrences, so it is set only for a series without a count.
 			switch(RecurInfo.Frequency) {
 				case RecurFrequency.Daily:
 					Recurrence.DailyPattern daily = new Recurrence.DailyPattern();
 
 					daily.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 					daily.StartDate = RecurInfo.StartTime;
-					daily.EndDate = RecurInfo.EndDate;
+					if(!RecurInfo.NumberOfOccurrences.HasValue)
+						daily.EndDate = RecurInfo.EndDate;
 
-					daily.Interval = RecurInfo.Interval ?? 0;
+					daily.Interval = RecurInfo.Interval ?? 1;
 
 					r = daily;
 					break;
@@ -164,9 +166,10 @@ namespace Mitano.Model {
 
 					weekly.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 					weekly.StartDate = RecurInfo.StartTime;
-					weekly.EndDate = RecurInfo.EndDate;
+					if(!RecurInfo.NumberOfOccurrences.HasValue)
+						weekly.EndDate = RecurInfo.EndDate;
 
-					weekly.Interval = RecurInfo.Interval ?? 0;
+					weekly.Interval = RecurInfo.Interval ?? 1;
 
 					daysToDaysOfTheWeek(RecurInfo.DaysOfWeek, weekly.DaysOfTheWeek);
 
@@ -181,9 +184,10 @@ namespace Mitano.Model {
 
 						monthly.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 						monthly.StartDate = RecurInfo.StartTime;
-						monthly.EndDate = RecurInfo.EndDate;
+						if(!RecurInfo.NumberOfOccurrences.HasValue)
+							monthly.EndDate = RecurInfo.EndDate;
 
-						monthly.Interval = RecurInfo.Interval ?? 0;
+						monthly.Interval = RecurInfo.Interval ?? 1;
 						monthly.DayOfMonth = RecurInfo.DayOfMonth ?? 0;
 
 						r = monthly;
@@ -192,8 +196,9 @@ namespace Mitano.Model {
 
 						monthly.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 						monthly.StartDate = RecurInfo.StartTime;
-						monthly.EndDate = RecurInfo.EndDate;
-						monthly.Interval = RecurInfo.Interval ?? 0;
+						if(!RecurInfo.NumberOfOccurrences.HasValue)
+							monthly.EndDate = RecurInfo.EndDate;
+						monthly.Interval = RecurInfo.Interval ?? 1;
 
 						monthly.DayOfTheWeek = daysToDayOfTheWeek(RecurInfo.DaysOfWeek);
 						// This reverses the constructor's mapping: -1 becomes Last and 1 to 4
@@ -211,7 +216,8 @@ namespace Mitano.Model {
 	
 						yearly.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 						yearly.StartDate = RecurInfo.StartTime;
-						yearly.EndDate = RecurInfo.EndDate;
+						if(!RecurInfo.NumberOfOccurrences.HasValue)
+							yearly.EndDate = RecurInfo.EndDate;
 
 						yearly.DayOfMonth = RecurInfo.DayOfMonth ?? 0;
 						yearly.Month = (Month)(RecurInfo.MonthOfYear ?? 0);
@@ -222,7 +228,8 @@ namespace Mitano.Model {
 
 						yearly.NumberOfOccurrences = RecurInfo.NumberOfOccurrences;
 						yearly.StartDate = RecurInfo.StartTime;
-						yearly.EndDate = RecurInfo.EndDate;
+						if(!RecurInfo.NumberOfOccurrences.HasValue)
+							yearly.EndDate = RecurInfo.EndDate;
 
 						yearly.DayOfTheWeek = daysToDayOfTheWeek(RecurInfo.DaysOfWeek);
 						yearly.DayOfTheWeekIndex = ((RecurInfo.WeekOfMonth ?? 0) == -1) ? DayOfTheWeekIndex.Last : (DayOfTheWeekIndex)((RecurInfo.WeekOfMonth ?? 0) - 1);

@@ -71,9 +71,9 @@ namespace Mitano.Model
                                     if (isSameDayNextMonth(date1, date2))
                                         {
                                         Frequency = RecurFrequency.Monthly;
-                                        // Week of month from the day number: day 15 gives 15/7 + 1
-                                        // = 3, and day 7 gives 2.
-                                        WeekOfMonth = (date1.Day / 7) + 1;
+                                        // Week of month from the day number: day 15 gives 14/7 + 1
+                                        // = 3, and day 7 gives 1.
+                                        WeekOfMonth = ((date1.Day - 1) / 7) + 1;
                                         DaysOfWeek = (RecurDays)(1 << (int)date1.DayOfWeek);
                                         }
                                     else
@@ -90,12 +90,12 @@ namespace Mitano.Model
 
         private bool isSameDayNextMonth(DateTime date1, DateTime date2)
             {
-            // Same weekday, same Day/7 bucket and the following month; AddMonths lets December
-            // roll into January.
+            // Same weekday, same week of the month (days 1-7, 8-14, ...) and the following month;
+            // AddMonths lets December roll into January.
             if (date1.DayOfWeek != date2.DayOfWeek)
                 return false;
 
-            if (date1.Day / 7 != date2.Day / 7)
+            if ((date1.Day - 1) / 7 != (date2.Day - 1) / 7)
                 return false;
 
             if (date1.AddMonths(1).Month != date2.Month)

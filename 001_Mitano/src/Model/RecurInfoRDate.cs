@@ -27,7 +27,7 @@ namespace Mitano.Model
             // entry is also repeated as the first RDATE period.
             sb.AppendFormat("DTSTART;VALUE=DATE-TIME:{0:yyyyMMddTHHmmssZ}\r\n", eventTimes[0].StartTime.ToUniversalTime());
             sb.AppendFormat("DTEND;VALUE=DATE-TIME:{0:yyyyMMddTHHmmssZ}\r\n", eventTimes[0].EndTime.ToUniversalTime());
-            sb.AppendFormat("RDATE:VALUE=PERIOD");
+            sb.AppendFormat("RDATE;VALUE=PERIOD");
 
             // The first period follows a colon and the rest a comma, e.g.
             // ":20240101T090000Z/20240101T100000Z,20240108T090000Z/...".

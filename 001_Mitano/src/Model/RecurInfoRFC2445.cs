@@ -66,7 +66,7 @@ namespace Mitano.Model
 
                     case "RDATE":
                         i++;
-                        // "RDATE:VALUE=PERIOD:start/end,start/end" as RecurInfoRDate writes it.
+                        // "RDATE;VALUE=PERIOD:start/end,start/end" as RecurInfoRDate writes it.
                         if (x[i] == "VALUE") i += 2;
                         rdates = new List<EventTime>();
                         foreach (string period in x[i].Split(','))
@@ -147,10 +147,9 @@ namespace Mitano.Model
                     case "UNTIL":
                         i++;
                         hasTZData = x[i].Substring(0, 4) == "TZID";
-                        if (hasTZData) i += 2;
-
                         tzName = hasTZData ? x[i + 1] : "";
                         if (hasTZData) i += 2;
+                        EndDate = getTime(x[i], tzName);
                         break;
 
                 }
@@ -160,11 +159,12 @@ namespace Mitano.Model
 
         /// <summary>
         /// The expected layout is yyyyMMddTHHmmss with an optional Z. Offsets 9, 11 and 13 step
-        /// over the 'T' at index 8.
+        /// over the 'T' at index 8. A date alone (VALUE=DATE) is taken at midnight.
         /// </summary>
         private DateTime getTime(string value, string tzName)
         {
             DateTime result = DateTime.MinValue;
+            if (value.Length == 8) value += "T000000";
 
             int y = int.Parse(value.Substring(0, 4));
             int M = int.Parse(value.Substring(4, 2));

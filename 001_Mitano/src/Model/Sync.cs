@@ -475,51 +475,48 @@ namespace Mitano.Model
         {
             XmlSerializer xsw;
 
-            // File.CreateText truncates the file before the XML is built in sb. The text is
-            // written in one call at the end.
-            using (StreamWriter sw1 = File.CreateText(Filename))
+            // The XML is built in sb first, so a failure while building leaves the file as it
+            // was. The text is written in one call at the end.
+            StringBuilder sb = new StringBuilder();
+
+            using (XmlWriter writer = new XmlWriterLazy(sb))
             {
-                StringBuilder sb = new StringBuilder();
+                //Write the header
+                writer.WriteStartElement("CalendarSync");
+                // Written with the current culture's date format.
+                writer.WriteAttributeString("NextAlert", NextAlert.ToString());
 
-                using (XmlWriter writer = new XmlWriterLazy(sb))
+                //Write exception if any
+                if (syncEx != null)
                 {
-                    //Write the header
-                    writer.WriteStartElement("CalendarSync");
-                    // Written with the current culture's date format.
-                    writer.WriteAttributeString("NextAlert", NextAlert.ToString());
-
-                    //Write exception if any
-                    if (syncEx != null)
-                    {
-                        // The exception from the last sync, if any, precedes the serialized job
-                        // inside the root.
-                        ExceptionHandler.WriteXml(writer, syncEx, "", "");
-                    }
-
-                    //Serialize our object
-                    xsw = new XmlSerializer(GetType());
-                    // The Sync element nests inside CalendarSync. XmlIgnore members such as
-                    // History and the calendar types are left out.
-                    xsw.Serialize(writer, this);
-
-                    //Write the entries
-                    writer.WriteRaw("\n\n");
-                    writer.WriteStartElement("Cal1.Entries");
-                    Cal1.SerializeEntries(writer);
-                    writer.WriteEndElement();
-
-                    //Write the entries 2
-                    writer.WriteRaw("\n\n");
-                    writer.WriteStartElement("Cal2.Entries");
-                    Cal2.SerializeEntries(writer);
-                    writer.WriteEndElement();                 
-                    // Closes the CalendarSync root opened above.
-                    writer.WriteEndElement();
-                    writer.Close();
+                    // The exception from the last sync, if any, precedes the serialized job
+                    // inside the root.
+                    ExceptionHandler.WriteXml(writer, syncEx, "", "");
                 }
-                // sb is complete only after the writer is closed above.
-                sw1.Write(sb.ToString());
+
+                //Serialize our object
+                xsw = new XmlSerializer(GetType());
+                // The Sync element nests inside CalendarSync. XmlIgnore members such as
+                // History and the calendar types are left out.
+                xsw.Serialize(writer, this);
+
+                //Write the entries
+                writer.WriteRaw("\n\n");
+                writer.WriteStartElement("Cal1.Entries");
+                Cal1.SerializeEntries(writer);
+                writer.WriteEndElement();
+
+                //Write the entries 2
+                writer.WriteRaw("\n\n");
+                writer.WriteStartElement("Cal2.Entries");
+                Cal2.SerializeEntries(writer);
+                writer.WriteEndElement();                 
+                // Closes the CalendarSync root opened above.
+                writer.WriteEndElement();
+                writer.Close();
             }
+            // sb is complete only after the writer is closed above.
+            File.WriteAllText(Filename, sb.ToString());
         }
 
         /// <summary>
@@ -998,7 +995,7 @@ namespace Mitano.Model
         private void getNextEvents()
         {
             //cancel current
-            if (timer != null) { timer.Change(-1, -1); }
+            if (timer != null) { timer.Dispose(); }
 
             // Returns before NextAlert is reset, so it keeps its last value while notices are off.
             if (!ShowNotifyWindow) { return; }

@@ -79,12 +79,11 @@ namespace Mitano.Model
         }
 
         /// <summary>
-        /// Messages is written to XML only when it holds two or more entries; a single message is
-        /// dropped on save.
+        /// Messages is written to XML only when it holds at least one entry.
         /// </summary>
         public bool ShouldSerializeMessages()
         {
-            return (Messages != null && Messages.Count > 1);
+            return (Messages != null && Messages.Count > 0);
         }
 
         public override string ToString()

@@ -130,30 +130,37 @@ namespace BridgeDotNet.Common {
         private static Loggers loggers;
 
         /// <summary>
+        /// The lock for the first load of the loggers.
+        /// </summary>
+        private static object loadLock = new object();
+
+        /// <summary>
         /// Gets the loggers.
         /// </summary>
         /// <returns>
         /// A <see cref="Loggers"/>
         /// </returns>
         public static Loggers GetLoggers() {
-            // Only the first call loads or creates the loggers and hooks process exit; this check
-            // has no lock, so two threads arriving together can both load.
-            if (loggers == null) {
-                // The configuration file is looked for next to the assembly that called this
-                // method, so a different caller assembly can point at a different Loggers.xml.
-                string logger = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\Loggers.xml";
-                if (File.Exists(logger)) {
-                    Load(logger);
+            // Only the first call loads or creates the loggers and hooks process exit; the lock
+            // makes a second thread arriving together wait for that and use its loggers.
+            lock (loadLock) {
+                if (loggers == null) {
+                    // The configuration file is looked for next to the assembly that called this
+                    // method, so a different caller assembly can point at a different Loggers.xml.
+                    string logger = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location) + "\\Loggers.xml";
+                    if (File.Exists(logger)) {
+                        Load(logger);
+                    }
+                    else {
+                        loggers = new Loggers();
+                    }
+                    // Loggers are disposed at process exit so that each file logger flushes and closes
+                    // its stream.
+                    AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
                 }
-                else {
-                    loggers = new Loggers();
-                }
-                // Loggers are disposed at process exit so that each file logger flushes and closes
-                // its stream.
-                AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
-            }
 
-            return loggers;
+                return loggers;
+            }
         }
 
         private static void CurrentDomain_ProcessExit(object sender, EventArgs e) {
@@ -613,7 +620,7 @@ namespace BridgeDotNet.Common {
         /// <summary>
         /// Whether to append to the file.
         /// </summary>
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         [XmlAttribute]
         public bool Append { get; set; }
 
@@ -640,8 +647,8 @@ namespace BridgeDotNet.Common {
         /// Creates a new instance of the FileLogger class.
         /// </summary>
         public FileLogger() {
-            // Append defaults to true here, even though DefaultValue says false, so an attribute
-            // missing from XML and a value of false are both taken as false when read back.
+            // Append defaults to true, as DefaultValue says, so a value of false is written and
+            // read back.
             Append = true;
             Keep = 0;
             DateFormat = "yyyy-MM-dd";
@@ -693,18 +700,19 @@ namespace BridgeDotNet.Common {
         }
 
         /// <summary>
-        /// The next number scans existing files at the "{0}" position in LogFile. If LogFile has no
-        /// "{0}", start is -1 and Substring throws; Open catches that as a failed attempt.
+        /// The next number scans existing file names at the "{0}" position of the name getFilename
+        /// fills in, which has one even where LogFile has none.
         /// </summary>
         private int nextNumber() {
-            int start = LogFile.IndexOf("{0}");
+            int start = Path.GetFileName(pattern()).IndexOf("{0}");
             int num = 0;
             foreach (string file in matchingFiles()) {
-                int pos = file.LastIndexOf('.');
+                string name = Path.GetFileName(file);
+                int pos = name.LastIndexOf('.');
                 int n = 0;
                 // A file part that does not parse as a number counts as 0. For example, files
                 // numbered 3 and 7 give 8.
-                int.TryParse(file.Substring(start, pos - start), out n);
+                int.TryParse(name.Substring(start, (pos < start ? name.Length : pos) - start), out n);
                 if (n > num) {
                     num = n;
                 }
@@ -718,11 +726,22 @@ namespace BridgeDotNet.Common {
         /// </summary>
         private string[] matchingFiles() {
             int start = LogFile.IndexOf("{0}");
-            string path = Path.GetDirectoryName(LogFile);
-            // "{0}" is replaced by "*" to make the search pattern, so this only finds rolled files
-            // when LogFile itself holds "{0}".
-            string search = Path.GetFileName(LogFile.Replace("{0}", "*"));
+            string path = Path.GetDirectoryName(Path.GetFullPath(pattern()));
+            // "{0}" of the name getFilename fills in is replaced by "*" to make the search
+            // pattern; a bare file name is looked for in the current folder.
+            string search = Path.GetFileName(pattern().Replace("{0}", "*"));
             return Directory.GetFiles(path, search);
+        }
+
+        /// <summary>
+        /// LogFile with the "{0}" that getFilename inserts where it has none.
+        /// </summary>
+        private string pattern() {
+            int pos = LogFile.LastIndexOf('.');
+            if (this.Rollover == FileLoggerRollover.None || LogFile.IndexOf("{0}") >= 0) {
+                return LogFile;
+            }
+            return pos >= 0 ? LogFile.Substring(0, pos) + " {0}" + LogFile.Substring(pos) : LogFile + " {0}";
         }
 
         /// <summary>
@@ -756,15 +775,12 @@ namespace BridgeDotNet.Common {
                     // Nothing to tidy up...
                     return;
                 }
-                SortedDictionary<DateTime, string> fileList = new SortedDictionary<DateTime, string>();
-                foreach (string file in files) {
-                    // Two files with the same last write time make Add throw, and that exception
-                    // leaves Open.
-                    fileList.Add(new FileInfo(file).LastWriteTime, file);
-                }
+                // Files are sorted by last write time; two files may share a time.
+                DateTime[] times = Array.ConvertAll(files, file => new FileInfo(file).LastWriteTime);
+                Array.Sort(times, files);
                 int numRemove = files.Length - Keep;
                 int i = 0;
-                foreach (string file in fileList.Values) {
+                foreach (string file in files) {
                     if (i >= numRemove) {
                         break;
                     }
@@ -781,11 +797,11 @@ namespace BridgeDotNet.Common {
         /// The close method.
         /// </summary>
         public override void Close() {
-            // This check is outside the lock, so it only skips the lock when nothing is open.
-            if (log == null) {
-                return;
-            }
+            // The check is inside the lock, so a second caller finds the stream already gone.
             lock (lockLog) {
+                if (log == null) {
+                    return;
+                }
                 log.Flush();
                 log.Close();
                 log = null;
@@ -1091,10 +1107,12 @@ namespace BridgeDotNet.Common {
             string[] bits = value.Replace(" ", "").Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             types.Clear();
             for (int i = 0; i < bits.Length; i++) {
-                // Type.GetType returns null for a name it cannot resolve, and that null is still
-                // added to the list.
+                // Type.GetType returns null for a name it cannot resolve, and that name is left
+                // out of the list.
                 Type type = Type.GetType(bits[i]);
-                types.Add(type);
+                if (type != null) {
+                    types.Add(type);
+                }
             }
         }
 
@@ -1104,9 +1122,8 @@ namespace BridgeDotNet.Common {
         private bool ignore(object Object, string MethodName) {
             if (this.excludeTypes.Count > 0) {
                 foreach (Type type in this.excludeTypes) {
-                    // IsSubclassOf is false for the type itself, so only derived classes of a
-                    // listed type match.
-                    if (Object.GetType().IsSubclassOf(type)) {
+                    // A listed type matches itself and its derived classes.
+                    if (Object.GetType() == type || Object.GetType().IsSubclassOf(type)) {
                         return true;
                     }
                 }
@@ -1114,11 +1131,11 @@ namespace BridgeDotNet.Common {
             if (this.excludeMethods.Length > 0 && this.ignoreMethod(MethodName)) {
                 return true;
             }
-            // When include types are set, a type must derive from one of them or it is ignored;
+            // When include types are set, a type must be or derive from one of them or it is ignored;
             // exclusions are checked first and take precedence.
             if (this.includeTypes.Count > 0) {
                 foreach (Type type in this.includeTypes) {
-                    if (Object.GetType().IsSubclassOf(type)) {
+                    if (Object.GetType() == type || Object.GetType().IsSubclassOf(type)) {
                         return false;
                     }
                 }

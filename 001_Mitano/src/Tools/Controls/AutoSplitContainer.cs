@@ -11,7 +11,7 @@ namespace Tools.Controls {
             set {
                 percent = value;
                 if (percent > 0) {
-                    this.SplitterDistance = (this.Size.Width - SplitterWidth) * percent / 100;
+                    this.SplitterDistance = ((Orientation == Orientation.Horizontal ? this.Size.Height : this.Size.Width) - SplitterWidth) * percent / 100;
                 }
             }
         }
