@@ -124,7 +124,11 @@ namespace Mitano.Tests
                 logger.Level = LogLevel.Information;
                 logger.Write(LogLevel.Information, null, "first", null);
                 logger.Close();
-                File.SetLastWriteTime("run 1.log", DateTime.Now.AddHours(-1));
+                // A copied log shares its last write time.
+                File.Copy("run 1.log", "run 0.log");
+                DateTime earlier = DateTime.Now.AddHours(-1);
+                File.SetLastWriteTime("run 1.log", earlier);
+                File.SetLastWriteTime("run 0.log", earlier);
                 logger.Write(LogLevel.Information, null, "second", null);
                 logger.Close();
             }

@@ -109,7 +109,7 @@ namespace Mitano.Tests
         {
             Seed("google.xml", "<google><account email='alice@mail.example' password='a1'><feed url='http://www.google.com/calendar/feeds/default/private/full'>" +
                 "<entry id='e1' uid='u1' title='Planning'><content>Q&amp;A &lt;late&gt;</content><when startTime='" + At(2) + "' endTime='" + At(3) + "'><reminder minutes='10' method='alert'/><reminder minutes='30' method='email'/></when><who email='alice@mail.example'/></entry>" +
-                "<entry id='e2' uid='u2' title='R&amp;D &lt;review&gt;'><when startTime='" + At(5) + "' endTime='" + At(6) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
+                "<entry id='e2' uid='u2' title='R&amp;D &lt;review&gt;'><recurrence>DTSTART:20261215T090000Z&#10;RRULE:FREQ=WEEKLY</recurrence><when startTime='" + At(5) + "' endTime='" + At(6) + "'/><who email='alice@mail.example'/></entry></feed></account>" +
                 "<account email='bob@mail.example' password='b1'/></google>");
             Sync sync = NewSync(Google("alice@mail.example", "a1"), Google("bob@mail.example", "b1"), SyncDirection.LeftToRight);
             app.Syncs.Add(sync);

@@ -64,7 +64,8 @@ namespace Mitano.Tests
             // A test of other settings leaves the database the calendar syncs with.
             notes.AlwaysReconnect = false;
             Assert.True(notes.TestConnectivity("Mail01/Acme", "Names.nsf", "id1"));
-            Assert.Equal("(Succeeded) No changes required", Run(sync));
+            Assert.True(notes.GetEntries(new ItemOptions(true), 1, 2));
+            Assert.Equal(new[] { "Budget", "Lunch" }, notes.Entries.Select(e => e.Title).OrderBy(t => t).ToArray());
         }
 
         [Fact]

@@ -70,6 +70,16 @@ namespace Mitano.Tests
             Assert.Equal("", blank.Title);
         }
 
+        [Fact]
+        public void ANoticeClosedWhileItOpensStopsItsTimer()
+        {
+            FormNotify notice = new FormNotify();
+            notice.Show("Review", 5);
+            typeof(FormNotify).GetMethod("pictureBox1_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(notice, new object[] { null, EventArgs.Empty });
+            System.Windows.Forms.Timer timer = (System.Windows.Forms.Timer)typeof(FormNotify).GetField("timer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(notice);
+            Assert.False(timer.Enabled);
+        }
+
         XmlElement check(string Version)
         {
             string versions = Path.Combine(Folder, "Versions.xml");

@@ -80,7 +80,12 @@ namespace Mitano.Model
 		[XmlAttribute]
 		public bool SyncEnabled { get; set; }
 			
+		/// <summary>
+		/// Not written as XML: the rules read from a calendar are kinds of RecurInfo that the
+		/// serializer cannot write, and an item it fails on would leave the debug file unreadable.
+		/// </summary>
 		[TypeConverter(typeof(ExpandableObjectConverter))]
+		[XmlIgnore]
 		public RecurInfo RecurInfo { get; set; }
 
 		public List<EventTime> EventTimes { get { return eventTimes; } }
