@@ -75,17 +75,7 @@ namespace Mitano.Common
                 return LogFile;
 
             // Make sure filename contains format
-            string F = LogFile;
-            // Inserts "{0}" before the extension when missing, e.g. "app.log" becomes "app
-            // {0}.log", and "app-2024-01-01.log" style names follow from DateFormat.
-            if (F.IndexOf("{0}") < 0)
-            {
-                int i = F.LastIndexOf('.');
-                if (i < 0)
-                    F = F + " {0}";
-                else
-                    F = F.Substring(0, i) + " {0}" + F.Substring(i);
-            }
+            string F = pattern();
             // A nonempty suffix goes before the extension as "{1}", used when the first-choice
             // file is locked.
             if (append != "")
@@ -138,7 +128,10 @@ namespace Mitano.Common
             return Directory.GetFiles(d, f);
         }
 
-        /// <summary>LogFile with the "{0}" that getFilename inserts where it has none.</summary>
+        /// <summary>
+        /// LogFile with "{0}" inserted before the extension when missing, e.g. "app.log" becomes
+        /// "app {0}.log", and "app-2024-01-01.log" style names follow from DateFormat.
+        /// </summary>
         private string pattern()
         {
             int i = LogFile.LastIndexOf('.');

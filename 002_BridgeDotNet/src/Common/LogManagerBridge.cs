@@ -675,14 +675,7 @@ namespace BridgeDotNet.Common {
                 return LogFile;
             }
 
-            string name = this.LogFile;
-            // With no "{0}" placeholder in LogFile, one is inserted before the extension. For
-            // example, "app.log" becomes "app {0}.log", which gives "app 2024-01-31.log" under
-            // Date rollover.
-            if (name.IndexOf("{0}") < 0) {
-                int pos = name.LastIndexOf('.');
-                name = pos >= 0 ? name.Substring(0, pos) + " {0}" + name.Substring(pos) : name + " {0}";
-            }
+            string name = pattern();
             // The retry suffix goes in as "{1}" before the extension, so retry 2 gives a name such
             // as "app {0} - 2.log".
             if (append != "") {
@@ -734,7 +727,9 @@ namespace BridgeDotNet.Common {
         }
 
         /// <summary>
-        /// LogFile with the "{0}" that getFilename inserts where it has none.
+        /// LogFile with a "{0}" placeholder inserted before the extension where it has none. For
+        /// example, "app.log" becomes "app {0}.log", which gives "app 2024-01-31.log" under Date
+        /// rollover.
         /// </summary>
         private string pattern() {
             int pos = LogFile.LastIndexOf('.');
