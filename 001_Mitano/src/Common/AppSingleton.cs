@@ -32,7 +32,6 @@ namespace Mitano.Common
         {
             WindowsIdentity user = WindowsIdentity.GetCurrent();
             Process process = Process.GetCurrentProcess();
-            String name = process.ProcessName.Replace(".vshost", "");
 
             // Tries the process name as it is first, then with ".vshost" stripped.
             if (!SwitchToIfSameUser(MessageId, process, user, process.ProcessName))

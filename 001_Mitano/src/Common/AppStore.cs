@@ -490,7 +490,7 @@ namespace Mitano.Common
 				case StoreLocations.ApplicationData:
 					// These enum values equal Environment.SpecialFolder values (5 and 26), so the
 					// cast maps them directly.
-					return Environment.GetFolderPath((Environment.SpecialFolder)(int)StoreLocation);
+					return Environment.GetFolderPath((Environment.SpecialFolder)StoreLocation);
 			}
 
 			// Any other value falls back to the user's documents folder.

@@ -120,7 +120,6 @@ namespace Mitano.Common
         private string[] matchingFiles()
         {
             // Return all files matching the extended wildcard pattern.
-            int j = LogFile.IndexOf("{0}");
             string d = Path.GetDirectoryName(Path.GetFullPath(pattern()));
             string f = Path.GetFileName(pattern().Replace("{0}", "*"));
             // Matching uses the name getFilename fills in, with "{0}" turned into "*"; a bare file

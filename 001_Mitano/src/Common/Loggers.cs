@@ -51,8 +51,7 @@ namespace Mitano.Common
                 return Object;
 
             // Create proxy
-            MarshalByRefObject MBR = InterceptionProxy.Intercept(Object, new CallMessageHandler(WritePreMessage), new ReturnMessageHandler(WritePostMessage));
-            return MBR;
+            return InterceptionProxy.Intercept(Object, new CallMessageHandler(WritePreMessage), new ReturnMessageHandler(WritePostMessage));
         }
 
         void WritePreMessage(InterceptionProxy sender, IMethodCallMessage msg)

@@ -153,10 +153,8 @@ namespace Mitano.Controls
         /// </summary>
         private string savePropertyGrid(PropertyGrid grid)
         {
-            grid.GetType().GetProperty("Controls");
             StringBuilder sb = new StringBuilder();
             Control doccomment = (Control)Useful.GetField(grid.GetType(), grid, "doccomment");
-            doccomment.GetType().GetProperty("Lines");
             sb.AppendFormat("Lines={0};", Useful.GetProperty(doccomment.GetType(), doccomment, "Lines"));
             Control gridView = (Control)Useful.GetField(grid.GetType(), grid, "gridView");
             sb.AppendFormat("labelWidth={0};", Useful.GetField(gridView.GetType(), gridView, "labelWidth"));

@@ -242,9 +242,7 @@ namespace Mitano.Controls
                 // top, e.g. a window with finalTop 940 gives startTop 935.
                 if (n.finalTop <= startTop)
                 {
-                    int i = n.finalTop - 5;
-
-                    startTop = i;
+                    startTop = n.finalTop - 5;
                 }
             }
 

@@ -98,7 +98,7 @@ namespace Mitano.Controls
 
                 // Only the first two parts are compared; "2.18.3" becomes 2.18. A Version without
                 // a dot throws and ends up in the catch below.
-                double availVer = int.Parse(has[0]) + (double)double.Parse(has[1]) / 100;
+                double availVer = int.Parse(has[0]) + double.Parse(has[1]) / 100;
 
                 if (thisVer >= availVer)
                     return;

@@ -88,8 +88,7 @@ namespace Mitano.Model
         {
             try
             {
-                var credentials = getCredentials(Account, Password);
-                return bridge.TestConnectivity(Server, credentials);
+                return bridge.TestConnectivity(Server, getCredentials(Account, Password));
             }
             catch(ServiceRequestException exr)
             {

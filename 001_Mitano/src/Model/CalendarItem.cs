@@ -228,8 +228,7 @@ namespace Mitano.Model
 		private bool hasOneEventAndNotMultipleAlarms() 
 		{
 			// A null EventTimes is treated as having no single event.
-			bool b = EventTimes != null && EventTimes.Count == 1 && !hasMultipleAlarms();
-			return b;
+			return EventTimes != null && EventTimes.Count == 1 && !hasMultipleAlarms();
 		}
 		private bool hasOneAlarm()
 		{

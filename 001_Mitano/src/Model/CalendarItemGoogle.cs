@@ -165,10 +165,8 @@ namespace Mitano.Model {
         private bool anyTimeChanged(ExtensionCollection<When> when, List<EventTime> eventTimes) {
             if (when.Count != eventTimes.Count)
                 return true;
-            int count = eventTimes.Count;
-            for (int sP = 0; sP < count; sP++) {
-                DateTime startTime = when[sP].StartTime;
-                if (startTime.Equals(eventTimes[sP].StartTime) && when[sP].EndTime.Equals(eventTimes[sP].EndTime) && when[sP].Reminders.Count == eventTimes[sP].Alerts.Count)
+            for (int sP = 0; sP < eventTimes.Count; sP++) {
+                if (when[sP].StartTime.Equals(eventTimes[sP].StartTime) && when[sP].EndTime.Equals(eventTimes[sP].EndTime) && when[sP].Reminders.Count == eventTimes[sP].Alerts.Count)
                     continue;
                 return true;
             }
@@ -187,8 +185,7 @@ namespace Mitano.Model {
             if (participants.Count != invitees.Count)
                 return true;
 
-            int count = invitees.Count;
-            for (int sP = 0; sP < count; sP++) {
+            for (int sP = 0; sP < invitees.Count; sP++) {
                 Who p = participants[sP];
                 Invitee i = invitees[sP];
 
@@ -363,11 +360,11 @@ namespace Mitano.Model {
         private AlertMethod toAlertMethod(Reminder.ReminderMethod method) {
             if (method == Reminder.ReminderMethod.email)
                 return AlertMethod.Alert;
-            return (AlertMethod) ((int) method);
+            return (AlertMethod) method;
         }
 
         private Reminder.ReminderMethod toReminderMethod(AlertMethod method) {
-            return (Reminder.ReminderMethod) ((int) method);
+            return (Reminder.ReminderMethod) method;
         }
 
         /// <summary>

@@ -106,7 +106,6 @@ namespace Mitano.Model {
                 this.SetId(item.Text);
 
             log.Write(LogLevel.Information, "Getting IsOwner");
-            item = this.Entry.GetFirstItem(CalendarItem.SyncIsOwnerName);
             // Only the text "true", in any case, makes the item owned; a missing item gives false.
             this.isOwner = this.getTextProperty(CalendarItem.SyncIsOwnerName).Equals("true", StringComparison.InvariantCultureIgnoreCase);
 
@@ -173,8 +172,7 @@ namespace Mitano.Model {
             if (item != null && item.Values is object[]) {
             log.Write();
                 object[] items = (object[]) item.Values;
-                int count = items.Length;
-                for (int sP = 0; sP < count; sP++) {
+                for (int sP = 0; sP < items.Length; sP++) {
             log.Write();
                     object obj = items[sP];
                     try {

@@ -11,7 +11,7 @@ namespace Mitano.Model
     /// </summary>
     public class CalendarItemOutlook : CalendarItem
     {
-        public new Outlook.AppointmentItem Entry { get { return (Outlook.AppointmentItem)entry; } }
+        public Outlook.AppointmentItem Entry { get { return (Outlook.AppointmentItem)entry; } }
 
         public CalendarItemOutlook()
         {

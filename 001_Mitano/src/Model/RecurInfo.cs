@@ -77,7 +77,6 @@ namespace Mitano.Model {
 			// set only for absolute monthly and yearly patterns to choose between the absolute and
 			// relative kinds.
 			if(r is Microsoft.Exchange.WebServices.Data.Recurrence.DailyPattern) {
-				Microsoft.Exchange.WebServices.Data.Recurrence.DailyPattern p = (Microsoft.Exchange.WebServices.Data.Recurrence.DailyPattern)r;
 				this.Frequency = RecurFrequency.Daily;
 			} else if(r is Microsoft.Exchange.WebServices.Data.Recurrence.WeeklyPattern) {
 				Microsoft.Exchange.WebServices.Data.Recurrence.WeeklyPattern p = (Microsoft.Exchange.WebServices.Data.Recurrence.WeeklyPattern)r;
