@@ -59,7 +59,7 @@ namespace Mitano.Model
             string comma = "";
             // This walks the seven flag bits 1, 2, 4 up to 64 in order, keeping the first two
             // letters of each name. Monday|Wednesday gives "MO,WE".
-            for (int i = 1; i <= 64; i *= 2)
+            for (int i = 1; i <= (int)RecurDays.Saturday; i *= 2)
             {
                 if ((i & d) > 0)
                 {

@@ -692,13 +692,13 @@ namespace Mitano.Model
                 // Direction is read as bit flags: 2 runs right to left, 1 runs left to right, and
                 // 3 runs both. Cal2 is applied to Cal1 first, then Cal1 is pushed to Cal2 with
                 // alert handling.
-                if (((int)Direction & 2) > 0)
+                if (((int)Direction & (int)SyncDirection.RightToLeft) > 0)
                 {
                     syncItems(Stats, Cal2, Cal1, false);
                 }
 
                log.Write(LogLevel.Trace, "LeftToRight");
-                if (((int)Direction & 1) > 0)
+                if (((int)Direction & (int)SyncDirection.LeftToRight) > 0)
                 {
                     syncItems(Stats, Cal1, Cal2, true);
                 }
