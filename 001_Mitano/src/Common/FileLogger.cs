@@ -75,24 +75,24 @@ namespace Mitano.Common
                 return LogFile;
 
             // Make sure filename contains format
-            string F = pattern();
+            string name = pattern();
             // A nonempty suffix goes before the extension as "{1}", used when the first-choice
             // file is locked.
             if (append != "")
             {
-                int i = F.LastIndexOf('.');
+                int i = name.LastIndexOf('.');
                 if (i < 0)
-                    F = F + " {1}";
+                    name = name + " {1}";
                 else
-                    F = F.Substring(0, i) + " {1}" + F.Substring(i);
+                    name = name.Substring(0, i) + " {1}" + name.Substring(i);
             }
 
             switch (Rollover)
             {
                 case FileLoggerRollover.Date:
-                    return String.Format(F, DateTime.Now.ToString(DateFormat), append);
+                    return String.Format(name, DateTime.Now.ToString(DateFormat), append);
                 case FileLoggerRollover.Execution:
-                    return String.Format(F, nextNumber(), append);
+                    return String.Format(name, nextNumber(), append);
                 default:
                     return LogFile;
             }

@@ -162,7 +162,7 @@ namespace Mitano.Controls
             // same slot; Show itself runs outside it.
             lock (lockShowing)
             {
-                init1();
+                initPlacement();
 
                 textBox1.Visible = false;
 
@@ -175,7 +175,7 @@ namespace Mitano.Controls
 
                 duration = Duration;
 
-                init2();
+                initOpening();
             }
 
             base.Show();
@@ -201,7 +201,7 @@ namespace Mitano.Controls
         {
             lock (lockShowing)
             {
-                init1();
+                initPlacement();
 
                 // A control left from an earlier custom Show on this instance is removed so only
                 // the text shows.
@@ -216,7 +216,7 @@ namespace Mitano.Controls
 
                 duration = Duration;
 
-                init2();
+                initOpening();
             }
 
             base.Show();
@@ -225,7 +225,7 @@ namespace Mitano.Controls
         /// <summary>
         /// Initialize non-view particulars.
         /// </summary>
-        private void init1()
+        private void initPlacement()
         {
             setupIcons();
 
@@ -264,7 +264,7 @@ namespace Mitano.Controls
         /// <summary>
         /// Initialize view particulars.
         /// </summary>
-        private void init2()
+        private void initOpening()
         {
             // Index 0 is the plain close image added by setupIcons; index 1 is the highlighted
             // one.
@@ -272,7 +272,7 @@ namespace Mitano.Controls
 
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 10;
-            timer.Tick += new EventHandler(timer_Tick0);
+            timer.Tick += new EventHandler(timer_TickOpening);
 
             this.Left = Screen.PrimaryScreen.WorkingArea.Right - this.Width;
             // Left is set so the right edge meets the working area's right edge. WndProc keeps the
@@ -336,7 +336,7 @@ namespace Mitano.Controls
         /// </summary>
         /// <param name="sender">Control responsible.</param>
         /// <param name="e">Event args</param>
-        private void timer_Tick0(Object sender, EventArgs e)
+        private void timer_TickOpening(Object sender, EventArgs e)
         {
             // Each 10 ms tick raises the top and adds height by 2 pixels, keeping the bottom edge
             // fixed until the final top is reached.
@@ -354,7 +354,7 @@ namespace Mitano.Controls
             this.Height = finalHeight;
 
             timer.Stop();
-            timer.Tick -= new EventHandler(timer_Tick0);
+            timer.Tick -= new EventHandler(timer_TickOpening);
 
             // A duration of 0 or less leaves the timer stopped, so the window stays until closed
             // by the user or by code.
@@ -363,7 +363,7 @@ namespace Mitano.Controls
                 // The seconds become the first interval; e.g. 5 gives 5000 ms before the hover
                 // check begins.
                 timer.Interval = duration * 1000;
-                timer.Tick += new EventHandler(timer_Tick1);
+                timer.Tick += new EventHandler(timer_TickDuration);
                 timer.Start();
             }
         }
@@ -376,16 +376,16 @@ namespace Mitano.Controls
         /// </summary>
         /// <param name="sender">Control responsible.</param>
         /// <param name="e">Event args</param>
-        private void timer_Tick1(Object sender, EventArgs e)
+        private void timer_TickDuration(Object sender, EventArgs e)
         {
             if (closing)
                 return;
 
             // The timer keeps running; the handler switches to 50 ms hover polling without
             // restarting.
-            timer.Tick -= new EventHandler(timer_Tick1);
+            timer.Tick -= new EventHandler(timer_TickDuration);
             timer.Interval = 50;
-            timer.Tick += new EventHandler(timer_Tick2);
+            timer.Tick += new EventHandler(timer_TickFading);
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Mitano.Controls
         /// </summary>
         /// <param name="sender">Control responsible.</param>
         /// <param name="e">Event args</param>
-        private void timer_Tick2(Object sender, EventArgs e)
+        private void timer_TickFading(Object sender, EventArgs e)
         {
             if (closing)
                 return;

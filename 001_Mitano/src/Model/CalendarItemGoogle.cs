@@ -154,8 +154,8 @@ namespace Mitano.Model {
             return sb.ToString();
         }
 
-        private void append(StringBuilder sb, string p, string value) {
-            sb.AppendFormat("{0}={1} ", p, value);
+        private void append(StringBuilder sb, string name, string value) {
+            sb.AppendFormat("{0}={1} ", name, value);
         }
 
         /// <summary>
@@ -165,8 +165,8 @@ namespace Mitano.Model {
         private bool anyTimeChanged(ExtensionCollection<When> when, List<EventTime> eventTimes) {
             if (when.Count != eventTimes.Count)
                 return true;
-            for (int sP = 0; sP < eventTimes.Count; sP++) {
-                if (when[sP].StartTime.Equals(eventTimes[sP].StartTime) && when[sP].EndTime.Equals(eventTimes[sP].EndTime) && when[sP].Reminders.Count == eventTimes[sP].Alerts.Count)
+            for (int index = 0; index < eventTimes.Count; index++) {
+                if (when[index].StartTime.Equals(eventTimes[index].StartTime) && when[index].EndTime.Equals(eventTimes[index].EndTime) && when[index].Reminders.Count == eventTimes[index].Alerts.Count)
                     continue;
                 return true;
             }
@@ -185,9 +185,9 @@ namespace Mitano.Model {
             if (participants.Count != invitees.Count)
                 return true;
 
-            for (int sP = 0; sP < invitees.Count; sP++) {
-                Who p = participants[sP];
-                Invitee i = invitees[sP];
+            for (int index = 0; index < invitees.Count; index++) {
+                Who p = participants[index];
+                Invitee i = invitees[index];
 
                 if (!p.Email.Equals(i.Email))
                     return true;

@@ -172,9 +172,9 @@ namespace Mitano.Model {
             if (item != null && item.Values is object[]) {
             log.Write();
                 object[] items = (object[]) item.Values;
-                for (int sP = 0; sP < items.Length; sP++) {
+                for (int index = 0; index < items.Length; index++) {
             log.Write();
-                    object obj = items[sP];
+                    object obj = items[index];
                     try {
                         if (obj is string) {
                             string address = this.getAddress((string) obj);
@@ -251,9 +251,9 @@ namespace Mitano.Model {
                 NotesItem item = this.Entry.GetFirstItem(name);
                 Array values = (Array) item.GetValueDateTimeArray();
                 foreach (object obj in values) {
-                    DateTime alert = this.getDate(obj);
-                    if (alert.Date >= PeriodFrom && alert.Date <= PeriodTo)
-                        results.Add(alert);
+                    DateTime date = this.getDate(obj);
+                    if (date.Date >= PeriodFrom && date.Date <= PeriodTo)
+                        results.Add(date);
                 }
             } catch (Exception x) {
                 log.Write(LogLevel.Error, x);

@@ -319,12 +319,12 @@ namespace Mitano.Model
         {
             base.SaveInsert(Item);
 
-            CalendarItemNotes6 z = Item as CalendarItemNotes6;
+            CalendarItemNotes6 ci = Item as CalendarItemNotes6;
             // A new item first needs a Notes document in db before its fields can be saved into
             // it.
-            z.CreateEntry(db);
-            z.Save();
-            z.Entry.Save(true, false, false);
+            ci.CreateEntry(db);
+            ci.Save();
+            ci.Entry.Save(true, false, false);
 
             return true;
         }
@@ -334,9 +334,9 @@ namespace Mitano.Model
         {
             base.SaveUpdate(Item);
 
-            CalendarItemNotes6 z = Item as CalendarItemNotes6;
-            z.Save();
-            z.Entry.Save(true, false, false);
+            CalendarItemNotes6 ci = Item as CalendarItemNotes6;
+            ci.Save();
+            ci.Entry.Save(true, false, false);
             return true;
         }
 
@@ -344,11 +344,11 @@ namespace Mitano.Model
         {
             base.SaveDelete(Item);
 
-            CalendarItemNotes6 z = Item as CalendarItemNotes6;
-            z.Save();
+            CalendarItemNotes6 ci = Item as CalendarItemNotes6;
+            ci.Save();
             // The fields are saved before the document is removed; Remove(true) forces deletion
             // even if the document was changed elsewhere.
-            z.Entry.Remove(true);
+            ci.Entry.Remove(true);
 
             return true;
         }

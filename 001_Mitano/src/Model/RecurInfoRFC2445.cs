@@ -34,42 +34,42 @@ namespace Mitano.Model
             // Splitting on ':', ';', '=' and line breaks turns "RRULE:FREQ=WEEKLY;COUNT=5" into
             // RRULE, FREQ, WEEKLY, COUNT, 5. Each case reads its value from the next token, and
             // the upper-casing makes matching case-insensitive.
-            string[] x = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             int i = 0;
             bool hasTZData = false;
             string tzName = "";
-            while (i < x.Length)
+            while (i < tokens.Length)
             {
 
-                string est = x[i];
-                switch (est)
+                string token = tokens[i];
+                switch (token)
                 {
                     case "DTSTART":
                         i++;
                         // "DTSTART;TZID=N:yyyyMMddTHHmmss" becomes DTSTART, TZID, N, time, so
                         // skipping two tokens lands on the time; a VALUE=DATE-TIME is skipped too.
-                        if (x[i] == "VALUE") i += 2;
-                        hasTZData = x[i].Substring(0, 4) == "TZID";
-                        tzName = hasTZData ? x[i + 1] : "";
+                        if (tokens[i] == "VALUE") i += 2;
+                        hasTZData = tokens[i].Substring(0, 4) == "TZID";
+                        tzName = hasTZData ? tokens[i + 1] : "";
                         if (hasTZData) i += 2;
-                        StartTime = getTime(x[i], tzName);
+                        StartTime = getTime(tokens[i], tzName);
                         break;
 
                     case "DTEND":
                         i++;
-                        if (x[i] == "VALUE") i += 2;
-                        hasTZData = x[i].Substring(0, 4) == "TZID";
-                        tzName = hasTZData ? x[i + 1] : "";
+                        if (tokens[i] == "VALUE") i += 2;
+                        hasTZData = tokens[i].Substring(0, 4) == "TZID";
+                        tzName = hasTZData ? tokens[i + 1] : "";
                         if (hasTZData) i += 2;
-                        FinishTime = getTime(x[i], tzName);
+                        FinishTime = getTime(tokens[i], tzName);
                         break;
 
                     case "RDATE":
                         i++;
                         // "RDATE;VALUE=PERIOD:start/end,start/end" as RecurInfoRDate writes it.
-                        if (x[i] == "VALUE") i += 2;
+                        if (tokens[i] == "VALUE") i += 2;
                         rdates = new List<EventTime>();
-                        foreach (string period in x[i].Split(','))
+                        foreach (string period in tokens[i].Split(','))
                         {
                             string[] times = period.Split('/');
                             rdates.Add(new EventTime(getTime(times[0], tzName), getTime(times[times.Length - 1], tzName)));
@@ -78,23 +78,23 @@ namespace Mitano.Model
 
                     case "INTERVAL":
                         i++;
-                        Interval = int.Parse(x[i]);
+                        Interval = int.Parse(tokens[i]);
                         break;
 
                     case "COUNT":
                         i++;
-                        NumberOfOccurrences = int.Parse(x[i]);
+                        NumberOfOccurrences = int.Parse(tokens[i]);
                         break;
 
                     case "FREQ":
                         i++;
-                        if (x[i] == "DAILY")
+                        if (tokens[i] == "DAILY")
                             Frequency = RecurFrequency.Daily;
-                        else if (x[i] == "WEEKLY")
+                        else if (tokens[i] == "WEEKLY")
                             Frequency = RecurFrequency.Weekly;
-                        else if (x[i] == "MONTHLY")
+                        else if (tokens[i] == "MONTHLY")
                             Frequency = RecurFrequency.Monthly;
-                        else if (x[i] == "YEARLY")
+                        else if (tokens[i] == "YEARLY")
                             Frequency = RecurFrequency.Yearly;
                         break;
 
@@ -103,53 +103,53 @@ namespace Mitano.Model
                         // Resetting to 0 lets a later BYDAY replace an earlier one. Days are found
                         // by substring, so "MO,FR" sets Monday and Friday.
                         DaysOfWeek = 0;
-                        if (x[i].IndexOf("SU") >= 0)
+                        if (tokens[i].IndexOf("SU") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Sunday;
 
-                        if (x[i].IndexOf("MO") >= 0)
+                        if (tokens[i].IndexOf("MO") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Monday;
 
-                        if (x[i].IndexOf("TU") >= 0)
+                        if (tokens[i].IndexOf("TU") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Tuesday;
 
-                        if (x[i].IndexOf("WE") >= 0)
+                        if (tokens[i].IndexOf("WE") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Wednesday;
 
-                        if (x[i].IndexOf("TH") >= 0)
+                        if (tokens[i].IndexOf("TH") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Thursday;
 
-                        if (x[i].IndexOf("FR") >= 0)
+                        if (tokens[i].IndexOf("FR") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Friday;
 
-                        if (x[i].IndexOf("SA") >= 0)
+                        if (tokens[i].IndexOf("SA") >= 0)
                             DaysOfWeek = (DaysOfWeek ?? 0) | RecurDays.Saturday;
 
                         // Only a single day with a prefix sets WeekOfMonth. "-1MO" (length 4)
                         // gives -1 and "2MO" (length 3) gives 2, while other lengths leave it
                         // unchanged.
-                        if (x[i].Length == 4)
+                        if (tokens[i].Length == 4)
                             WeekOfMonth = -1;
-                        else if (x[i].Length == 3)
-                            WeekOfMonth = int.Parse(x[i].Substring(0, 1));
+                        else if (tokens[i].Length == 3)
+                            WeekOfMonth = int.Parse(tokens[i].Substring(0, 1));
 
                         break;
 
                     case "BYMONTH":
                         i++;
-                        MonthOfYear = int.Parse(x[i]);
+                        MonthOfYear = int.Parse(tokens[i]);
                         break;
 
                     case "BYMONTHDAY":
                         i++;
-                        DayOfMonth = int.Parse(x[i]);
+                        DayOfMonth = int.Parse(tokens[i]);
                         break;
 
                     case "UNTIL":
                         i++;
-                        hasTZData = x[i].Substring(0, 4) == "TZID";
-                        tzName = hasTZData ? x[i + 1] : "";
+                        hasTZData = tokens[i].Substring(0, 4) == "TZID";
+                        tzName = hasTZData ? tokens[i + 1] : "";
                         if (hasTZData) i += 2;
-                        EndDate = getTime(x[i], tzName);
+                        EndDate = getTime(tokens[i], tzName);
                         break;
 
                 }

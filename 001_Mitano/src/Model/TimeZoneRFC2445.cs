@@ -27,21 +27,21 @@ namespace Mitano.Model
             if (timezones == null)
                 timezones = new Dictionary<string, TimeZoneRFC2445>();
 
-            string[] x = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] tokens = Value.ToUpper().Split(new char[] { ':', ';', '=', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             int i = 0;
             // TZID must come before any STANDARD, DAYLIGHT or offset line; until then tz and tzp
             // are null.
             TimeZoneRFC2445 tz = null;
             TimeZonePeriod tzp = null;
-            while (i < x.Length)
+            while (i < tokens.Length)
             {
 
-                string est = x[i];
-                switch (est)
+                string token = tokens[i];
+                switch (token)
                 {
                     case "TZID":
                         i++;
-                        string tzid = x[i];
+                        string tzid = tokens[i];
                         if (!timezones.ContainsKey(tzid))
                             timezones.Add(tzid, new TimeZoneRFC2445());
 
@@ -58,29 +58,29 @@ namespace Mitano.Model
                         i++;
                         // The sign applies to both parts, so "-0330" gives -3 hours and -30
                         // minutes.
-                        int f = x[i][0] == '-' ? -1 : 1;
-                        tzp.fromHH = f * int.Parse(x[i].Substring(1, 2));
-                        tzp.fromMM = f * int.Parse(x[i].Substring(3, 2));
+                        int f = tokens[i][0] == '-' ? -1 : 1;
+                        tzp.fromHH = f * int.Parse(tokens[i].Substring(1, 2));
+                        tzp.fromMM = f * int.Parse(tokens[i].Substring(3, 2));
                         break;
                     case "TZOFFSETTO":
                         i++;
-                        int t = x[i][0] == '-' ? -1 : 1;
-                        tzp.toHH = t * int.Parse(x[i].Substring(1, 2));
-                        tzp.toMM = t * int.Parse(x[i].Substring(3, 2));
+                        int t = tokens[i][0] == '-' ? -1 : 1;
+                        tzp.toHH = t * int.Parse(tokens[i].Substring(1, 2));
+                        tzp.toMM = t * int.Parse(tokens[i].Substring(3, 2));
                         break;
                     case "BYMONTH":
                         i++;
-                        tzp.month = int.Parse(x[i]);
+                        tzp.month = int.Parse(tokens[i]);
                         break;
                     case "BYDAY":
                         i++;
                         // The last two characters are the day and the rest is the week. "-1SU"
                         // gives week -1 and day 0, and "2MO" gives week 2 and day 1.
-                        int dayStart = x[i].Length - 2;
-                        tzp.week = int.Parse(x[i].Substring(0, dayStart));
+                        int dayStart = tokens[i].Length - 2;
+                        tzp.week = int.Parse(tokens[i].Substring(0, dayStart));
                         // An unknown day code gives IndexOf -1, and -1/2 truncates to 0, which is
                         // Sunday.
-                        tzp.day = ("SUMOTUWETHFRSA".IndexOf(x[i].Substring(dayStart, 2)) / 2);
+                        tzp.day = ("SUMOTUWETHFRSA".IndexOf(tokens[i].Substring(dayStart, 2)) / 2);
                         break;
                 }
                 i++;
