@@ -1,7 +1,7 @@
 /*
  * Stand-in for user32!RegisterWindowMessage/PostMessage and kernel32!GetTimeZoneInformation,
- * which Mono cannot give on Linux. Built by 001_Mitano/RalraNia.csproj and joined to the
- * program's DllImports by the dllmap in 001_Mitano/App.config.
+ * which Mono cannot give on Linux. Built by Mitano/RalraNia.csproj and joined to the
+ * program's DllImports by the dllmap in Mitano/App.config.
  */
 #include <stdint.h>
 #include <string.h>
