@@ -425,7 +425,7 @@ namespace BridgeDotNet.Common {
                 return Object;
             }
 
-            return (MarshalByRefObject)InterceptionProxy.Intercept(Object, this.WritePreMessage, this.WritePostMessage);
+            return InterceptionProxy.Intercept(Object, this.WritePreMessage, this.WritePostMessage);
         }
 
         /// <summary>
@@ -718,7 +718,6 @@ namespace BridgeDotNet.Common {
         /// Returns the list of matching log files.
         /// </summary>
         private string[] matchingFiles() {
-            int start = LogFile.IndexOf("{0}");
             string path = Path.GetDirectoryName(Path.GetFullPath(pattern()));
             // "{0}" of the name getFilename fills in is replaced by "*" to make the search
             // pattern; a bare file name is looked for in the current folder.
